@@ -1,0 +1,17 @@
+using System;
+using System.Threading.Tasks;
+using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
+
+namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
+{
+    public class CustomOsFeatures : ICustomOsFeatures
+    {
+        /// <summary>
+        /// Callers must expect NotSupportedException. This platform never brings the app forward.
+        /// </summary>
+        public Task BringAppToForeground()
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
+using SQLite;
+using System;
+using System.IO;
+
+namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
+{
+    public class SQLiteConnectionService : ISQLiteConnectionService
+    {
+        private const string DATABASE_FILENAME = "IxvaNix.BypassMobile.db3";
+
+        /// <summary>
+        /// Each call opens a new connection. The true argument stores DateTime values as ticks.
+        /// </summary>
+        public SQLiteAsyncConnection GetAsyncConnection()
+        {
+            var path = GetDatabasePath();
+            var connection = new SQLiteAsyncConnection(path, true);
+
+            return connection;
+        }
+
+        /// <summary>
+        /// The database file lives in the app's private personal folder.
+        /// </summary>
+        public static string GetDatabasePath()
+        {
+            var docsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var path = Path.Combine(docsPath, DATABASE_FILENAME);
+            return path;
+        }
+
+        /// <summary>
+        /// The name is used as a file name in that same folder, so this deletes a file, not a table
+        /// inside the database. A missing file is ignored.
+        /// </summary>
+        public void DeleteSQLiteTable(string tableName)
+        {
+            var docsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var path = Path.Combine(docsPath, tableName);
+            var store = new Java.IO.File(path);
+            if (store.Exists())
+            {
+                store.Delete();
+            }
+        }
+    }
+}

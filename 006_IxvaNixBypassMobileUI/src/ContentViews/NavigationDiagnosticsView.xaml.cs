@@ -1,0 +1,18 @@
+using IxvaNix.Bypass.Mobile.Core.Extensions;
+using IxvaNix.Bypass.Mobile.Core.ViewModels.ContentViewModels;
+using Xamarin.Forms;
+
+namespace IxvaNix.Bypass.Mobile.UI.ContentViews
+{
+    public partial class NavigationDiagnosticsView : ContentView
+    {
+        public NavigationDiagnosticsView()
+        {
+            InitializeComponent();
+
+            // Setting BindingContext here replaces the one this view would otherwise inherit from
+            // its parent, so the parent's context is never used.
+            BindingContext = new NavigationDiagnosticsViewModel();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace IxvaNix.Bypass.Mobile.UI.CustomControls
+{
+    /// <summary>
+    /// Adds nothing to Entry; only its distinct type sets it apart.
+    /// </summary>
+    public class BoxEntry : Entry
+    {
+        public BoxEntry()
+        {
+        }
+    }
+}

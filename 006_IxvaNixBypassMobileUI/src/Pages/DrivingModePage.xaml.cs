@@ -1,0 +1,67 @@
+using Rg.Plugins.Popup.Services;
+using System;
+using System.CodeDom.Compiler;
+using Xamarin.Forms;
+
+namespace IxvaNix.Bypass.Mobile.UI.Pages
+{
+    public partial class DrivingModePage : OrientationAwareBasePage
+    {
+        /// <summary>
+        /// Tracks whether the exit popup is open so a second back press confirms the exit.
+        /// </summary>
+        bool _popupDisplayed = false;
+        Frame _backArrow;
+        const string _backArrowXamlName = "SoftwareBackarrow";
+
+        public DrivingModePage ()
+        {
+            InitializeComponent ();
+            HideToolbar = true;
+
+
+            // The modal sends this when the driver cancels, so the next back press asks again
+            // instead of leaving.
+            MessagingCenter.Subscribe<PageModels.ExitDrivingModeModalPageModel>(this, "CANCEL_EXIT_DRIVING_MODE", (sender) =>
+            {
+                _popupDisplayed = false;
+            });
+
+            _backArrow = this.FindByName<Frame>(_backArrowXamlName);
+
+            _backArrow.GestureRecognizers.Add(new TapGestureRecognizer()
+            {
+                Command = new Command(() =>
+                {
+                    // This path leaves _popupDisplayed unchanged, so a later back press behaves as
+                    // if no popup were shown.
+                    PopupNavigation.Instance.PushAsync(new ExitDrivingModeModal(), true);
+                })
+            });
+        }
+
+        ~DrivingModePage()
+        {
+            MessagingCenter.Unsubscribe<PageModels.ExitDrivingModeModalPageModel>(this, "CANCEL_EXIT_DRIVING_MODE");
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if(!_popupDisplayed)
+            {
+                _popupDisplayed = true;
+                PopupNavigation.Instance.PushAsync(new ExitDrivingModeModal(), true);
+                return true;
+            }
+            else if(_popupDisplayed)
+            {
+                // Second press: close the popup, then leave driving mode by popping this page.
+                _popupDisplayed = false;
+                PopupNavigation.Instance.PopAsync(true);
+                App.MainNavigationContainer.Navigation.PopAsync();
+            }
+            // Always true, so the system back action never runs on its own.
+            return true;
+        }
+    }
+}
