@@ -51,7 +51,7 @@ namespace IxvaNix.Common.Geofencing
 				longitude: Longitude,
 				altitude: -1,
 				accuracy: -1,
-				speedAccuracy: -1,
+				altitudeAccuracy: -1,
 				heading: Bearing,
 				speed: Speed
 			);

@@ -1,8 +1,9 @@
 using IxvaNix.Common.Geofencing.Guards;
-using Gis = IxvaNix.Common.Gis.Calculations;
 
 namespace IxvaNix.Common.Geofencing.Geofences
 {
+    using Gis = IxvaNix.Common.Gis.Calculations;
+
     /// <summary>
     /// Matches on the heading reported by the trip point itself; the position is ignored.
     /// </summary>

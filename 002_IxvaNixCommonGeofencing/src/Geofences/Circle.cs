@@ -1,8 +1,9 @@
 using IxvaNix.Common.Geofencing.Guards;
-using Gis = IxvaNix.Common.Gis.Calculations;
 
 namespace IxvaNix.Common.Geofencing.Geofences
 {
+    using Gis = IxvaNix.Common.Gis.Calculations;
+
     /// <summary>
     /// Radius is in meters, as returned by GetDistance.
     /// </summary>

@@ -1,10 +1,11 @@
 using System;
 using System.Linq;
-using Gis = IxvaNix.Common.Gis.Calculations;
 using IxvaNix.Common.Geofencing.Guards;
 
 namespace IxvaNix.Common.Geofencing.Geofences
 {
+    using Gis = IxvaNix.Common.Gis.Calculations;
+
     /// <summary>
     /// A <see cref="GeolocationTrigger"/> subclass that triggers when distance is increasing or decreasing
     /// </summary>

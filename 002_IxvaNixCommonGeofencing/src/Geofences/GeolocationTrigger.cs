@@ -1,11 +1,12 @@
 using IxvaNix.Common.Gis;
 using System;
-using Gis = IxvaNix.Common.Gis.Calculations;
 using System.Collections.Generic;
 using IxvaNix.Common.Geofencing.Guards;
 
 namespace IxvaNix.Common.Geofencing.Geofences
 {
+    using Gis = IxvaNix.Common.Gis.Calculations;
+
     /// <summary>
     /// The basic class for geofencing detection algorithms. Includes guards to check with and location parameters.
     /// </summary>
