@@ -98,7 +98,7 @@ namespace IxvaNix.Common.Geofencing.Helpers
 
         /// <summary>
         /// Picks the node with the smallest distance that also lies within its own MaxDistance. A
-        /// segment is ignored when the distance call returns false.
+        /// leaf is ignored when the foot falls off its segment; a chord counts its endpoint distance.
         /// </summary>
         static PolylineNode FindClosestMatchingNode(GisPosition position, params PolylineNode[] nodes)
         {
@@ -110,7 +110,7 @@ namespace IxvaNix.Common.Geofencing.Helpers
             {
                 var node = nodes[i];
                 var distance = 0d;
-                if (Derived.GetDistanceToLineSegment(node.Line, position, out distance) &&
+                if ((Derived.GetDistanceToLineSegment(node.Line, position, out distance) || node.LeftNode != null) &&
                     distance <= node.MaxDistance &&
                     distance < temp)
                 {
