@@ -1,0 +1,39 @@
+// Stands in for Xamarin.Essentials Connectivity: the phone's network access, Internet until the
+// phone stand-in switches it.
+//
+// Host API: Connectivity.SetNetworkAccess(NetworkAccess) - raises ConnectivityChanged on a change.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess
+    {
+        Unknown = 0,
+        None = 1,
+        Local = 2,
+        ConstrainedInternet = 3,
+        Internet = 4
+    }
+
+    public class ConnectivityChangedEventArgs : EventArgs
+    {
+        public ConnectivityChangedEventArgs(NetworkAccess access) => NetworkAccess = access;
+
+        public NetworkAccess NetworkAccess { get; }
+    }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+        public static void SetNetworkAccess(NetworkAccess access)
+        {
+            if (access == NetworkAccess)
+                return;
+            NetworkAccess = access;
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
+        }
+    }
+}
