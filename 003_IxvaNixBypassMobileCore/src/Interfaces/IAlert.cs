@@ -30,8 +30,11 @@ namespace IxvaNix.Bypass.Mobile.Core.Interfaces
     /// </summary>
     public enum IsEnterOrExit
     {
-        Unknown,
-        Enter,
-        Exit
+        Unknown = 0,
+        None = Unknown,
+        Enter = 1,
+        IsEnter = Enter,
+        Exit = 2,
+        IsExit = Exit
     }
 }

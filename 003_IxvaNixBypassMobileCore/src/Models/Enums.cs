@@ -7,9 +7,12 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
 {
     public enum DeviceType
     {
-        Transponder,
-        MobileOnly,
-        Unknown,
+        Transponder = 0,
+        RFID = Transponder,
+        MobileOnly = 1,
+        Cellular = MobileOnly,
+        Unknown = 2,
+        NotCoreVehicle = Unknown,
     }
 
     /// <summary>
@@ -40,21 +43,51 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     /// </summary>
     public enum AppVersionCheck
     {
-        Unknown,
-        UpgradeRequired,
-        UpgradeRecommended,
-        Sufficient,
+        Unknown = 0,
+        UpgradeRequired = 1,
+        BelowMinimumRequired = UpgradeRequired,
+        BelowMinRequired = UpgradeRequired,
+        DeviceVersionCriticallyOutdated = UpgradeRequired,
+        UpdateRequired = UpgradeRequired,
+        UpgradeRecommended = 2,
+        BelowMinimumRecommended = UpgradeRecommended,
+        BelowMinRecommended = UpgradeRecommended,
+        DeviceVersionOutdated = UpgradeRecommended,
+        UpdateRecommended = UpgradeRecommended,
+        Sufficient = 3,
+        Success = Sufficient,
     }
 
     /// <summary>
     /// the workflow status of an alert
     /// </summary>
-    public enum StatusType { Alert, Decision }
+    public enum StatusType
+    {
+        Alert = 0,
+        Unknown = Alert,
+        Approaching = Alert,
+        Decision = 1,
+        Used = Decision,
+        Bypass = Decision
+    }
 
     /// <summary>
     /// Session state for a vehicle sign-in.
     /// </summary>
-    public enum SessionStatusType { Unknown, Available, InUse, Claimed, Rejected };
+    public enum SessionStatusType
+    {
+        Unknown = 0,
+        Available = 1,
+        IsAvailable = Available,
+        NoConflict = Available,
+        InUse = 2,
+        IsClaimedByOther = InUse,
+        Claimed = 3,
+        IsClaimedByMe = Claimed,
+        InUseByThisDevice = Claimed,
+        Rejected = 4,
+        Error = 5
+    };
 
     /// <summary>
     /// An alert's priority level with regards to what needs to be prioritized in the user interface and by the mobile OS. Alert priority levels include:
@@ -71,6 +104,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         /// without renumbering; Site sits far above Critical.
         /// </summary>
         None = 0,
+        Unknown = None,
 
         /// <summary>
         /// The alert does not take precedence over other alerts. Only the title will be rendered.
@@ -103,11 +137,23 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     /// </summary>
     public enum AlertClassification
     {
-        Unspecified,
+        Unspecified = 0,
+        All = Unspecified,
 
-        Motion,
+        Motion = 1,
+        MotionAlert = Motion,
 
-        RealTimeIncident
+        RealTimeIncident = 2,
+        LiveAlert = RealTimeIncident
+    }
+
+    /// <summary>
+    /// Which alerts a proximity fetch asks for; the numbers are those of AlertClassification.
+    /// </summary>
+    public enum AlertFilterClassification
+    {
+        Motion = AlertClassification.Motion,
+        Realtime = AlertClassification.RealTimeIncident
     }
 
     /// <summary>
@@ -121,10 +167,22 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         EnabledEnum = 1,
 
         /// <summary>
+        /// The feature as it stands when no admin setting forces it off.
+        /// </summary>
+        [EnumMember(Value = "Default")]
+        Default = EnabledEnum,
+
+        /// <summary>
         /// Enum DisabledEnum for "Disabled"
         /// </summary>
         [EnumMember(Value = "Disabled")]
-        DisabledEnum = 2
+        DisabledEnum = 2,
+
+        /// <summary>
+        /// Switched off by the admin for everyone.
+        /// </summary>
+        [EnumMember(Value = "Suppressed")]
+        Suppressed = DisabledEnum
     }
 
     /// <summary>
@@ -141,16 +199,35 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         EnabledEnum = 1,
 
         /// <summary>
+        /// Forced on by the admin; the user cannot turn it off.
+        /// </summary>
+        [EnumMember(Value = "Mandatory")]
+        Mandatory = EnabledEnum,
+
+        /// <summary>
         /// Enum DisabledEnum for "Disabled"
         /// </summary>
         [EnumMember(Value = "Disabled")]
         DisabledEnum = 2,
 
         /// <summary>
+        /// Forced off by the admin; the user cannot turn it on.
+        /// </summary>
+        [EnumMember(Value = "Suppressed")]
+        Suppressed = DisabledEnum,
+
+        /// <summary>
         /// Enum UserPreferenceDefaultEnabledEnum for "UserPreferenceDefaultEnabled"
         /// </summary>
         [EnumMember(Value = "UserPreferenceDefaultEnabled")]
         UserPreferenceDefaultEnabledEnum = 3,
+
+        /// <summary>
+        /// Left to the user, on until the user picks; its JSON text must differ from the
+        /// EnabledEnum text "Enabled".
+        /// </summary>
+        [EnumMember(Value = "UserPreferenceEnabled")]
+        Enabled = UserPreferenceDefaultEnabledEnum,
 
         /// <summary>
         /// Enum UserPreferenceDefaultDisabledEnum for "UserPreferenceDefaultDisabled"
@@ -173,6 +250,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         /// Enum None for "None"
         /// </summary>  
         None = 1,
+        ICNOnly = None,
  
         /// <summary>
         /// Enum Weighstation for "Weighstation"
@@ -186,12 +264,27 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     /// </summary>
     public enum DecisionResult {
         Bypass = 0,
+        Green = Bypass,
         Pullin = 1,
+        Caution = Pullin,
+        Pull_In = Pullin,
         FollowSigns = 2,
+        Fail = FollowSigns,
+        Pull_In_OSOW = FollowSigns,
         FollowTransponderDecison = 3,
+        Tag = FollowTransponderDecison,
+        Pass_By = FollowTransponderDecison,
         DisconnectedDevicePullin = 4,
+        Tolerance = DisconnectedDevicePullin,
+        Not_Allowed_To_Pull_In = DisconnectedDevicePullin,
+        Acknowledged = 5,
         NonIxvaNix = 7,
-        NotAvailableYet = 99
+        NoDecision = NonIxvaNix,
+        NotAllowedToPullIn_WrongWayTag = NonIxvaNix,
+        NotAvailableYet = 99,
+        NoData = NotAvailableYet,
+        DecisionEmpty = NotAvailableYet,
+        Unknown = NotAvailableYet
     }
 
     /// <summary>
@@ -223,12 +316,20 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     /// </summary>
     public enum GeolocationEventType
     {
-        Advance,
-        WeighInMotion,
-        InCabNotification,
-        Compliance,
-        SiteExit,
-        WeighInMotionCancel
+        Advance = 0,
+        Advanced = Advance,
+        SiteEnter = Advance,
+        WeighInMotion = 1,
+        Wim = WeighInMotion,
+        WIMEnter = WeighInMotion,
+        InCabNotification = 2,
+        Icn = InCabNotification,
+        ICNEnter = InCabNotification,
+        Compliance = 3,
+        ComplianceEnter = Compliance,
+        SiteExit = 4,
+        WeighInMotionCancel = 5,
+        Cancel = WeighInMotionCancel
     }
 
     /// <summary>
@@ -239,12 +340,21 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         /// <summary>
         /// Enum Daytime for "Day"
         /// </summary>
-        Daytime,
+        Daytime = 0,
+        Disabled = Daytime,
+        Off = Daytime,
 
         /// <summary>
         /// Enum Nighttime for "Night"
         /// </summary>
-        Nighttime
+        Nighttime = 1,
+        Enabled = Nighttime,
+        On = Nighttime,
+
+        /// <summary>
+        /// No mode worked out yet; the app follows the sun.
+        /// </summary>
+        Automatic = 2
     }
 
     /// <summary>
@@ -261,11 +371,15 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         /// Enum Daytime for "Day"
         /// </summary>
         Daytime = 1,
+        AlwaysOff = Daytime,
+        Off = Daytime,
 
         /// <summary>
         /// Enum Nighttime for "Night"
         /// </summary>
-        Nighttime = 2
+        Nighttime = 2,
+        AlwaysOn = Nighttime,
+        On = Nighttime
     }
 
     /// <summary>
@@ -274,10 +388,18 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     public enum ReturnToTspBehavior
     {
         None = 0,
+        DoNothing = None,
  
         Launch = 1,
+        LaunchTSP = Launch,
 
-        MoveToBack = 2
+        MoveToBack = 2,
+        BackgroundIxvaNix = MoveToBack,
+
+        /// <summary>
+        /// Hand back to the partner app only once driving mode is over.
+        /// </summary>
+        AfterDrivingMode = 3
     }
 
     /// <summary>
@@ -298,7 +420,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
         /// where Exit Location is considered the center of the geofence and
         /// Any POI in the "Enter POI" bucket is a part of the exit geofence
         /// </summary>
-        CircularFence = 1
+        CircularFence = 1,
+        Dynamic = CircularFence
     }
 
     /// <summary>
@@ -308,10 +431,23 @@ namespace IxvaNix.Bypass.Mobile.Core.Models
     public enum WeighStationStatus
     {
         Approaching = 0,
-        Pullin,
-        Bypass,
-        FollowSigns,
-        FollowTransponder,
-        DisconnectedDevicePullin
+        ApproachingStation = Approaching,
+        Waiting = Approaching,
+        NoData = Approaching,
+        Pullin = 1,
+        PullIn = Pullin,
+        Bypass = 2,
+        FollowSigns = 3,
+        FollowRoadSigns = FollowSigns,
+        Error = FollowSigns,
+        OSOW = FollowSigns,
+        FollowTransponder = 4,
+        WeighingDueToTransponder = FollowTransponder,
+        PassBy = FollowTransponder,
+        DisconnectedDevicePullin = 5,
+        WeighingDueToAFatalError = DisconnectedDevicePullin,
+        NoDecision = DisconnectedDevicePullin,
+        FollowNoConnection = DisconnectedDevicePullin,
+        Closed = DisconnectedDevicePullin
     }
 }

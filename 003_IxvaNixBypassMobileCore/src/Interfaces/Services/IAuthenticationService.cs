@@ -13,6 +13,11 @@ namespace IxvaNix.Bypass.Mobile.Core.Interfaces.Services
     {
 		MobileClient MobileClient { get; set; }
 
+		/// <summary>
+		/// The signed-in user, or null.
+		/// </summary>
+		ApplicationUser CurrentUser { get; }
+
 		Task<ApplicationUser> GetCurrentUser();
 		void SetCurrentUser(ApplicationUser user);
 		
@@ -76,9 +81,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Interfaces.Services
 		Task SignOut();
 
 		/// <summary>
-		/// Matches username from Application User to Auth Token to keep the auth token and user info in sync
+		/// Signs in with the session of a Geotab launch link.
 		/// </summary>
-		/// <returns></returns>
-		Task CheckandUpdateUserName();
+		Task<AuthenticationResult> AuthenticateWithGeotab(string sessionId);
 	}
 }

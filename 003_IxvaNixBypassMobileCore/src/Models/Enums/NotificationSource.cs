@@ -5,7 +5,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.Enums
     /// </summary>
     public enum NotificationSource
     {
-        Alert, // Alert message raised on Exit Point
-        Site // Site message raised on Entry Point
+        Alert = 0, // Alert message raised on Exit Point
+        Site = 1, // Site message raised on Entry Point
+        FoundByTelematicsProviderHarness = Site
     }
 }

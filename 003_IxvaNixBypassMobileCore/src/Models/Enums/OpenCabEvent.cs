@@ -5,10 +5,11 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.Enums
     /// </summary>
     public enum OpenCabEvent
     {
-        None,
-        VehicleInformationChanged,
-        DriverLogin,
-        DriverLogout,
-        IdentityInformationChanged
+        None = 0,
+        VehicleInformationChanged = 1,
+        MainIgnitionOn = VehicleInformationChanged,
+        DriverLogin = 2,
+        DriverLogout = 3,
+        IdentityInformationChanged = 4
     }
 }

@@ -5,10 +5,15 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.Enums
     /// </summary>
     public enum PPPermissions
     {
-        Location,
-        Camera,
-        Storage,
-        DrawOver,
-        Notifications
+        Location = 0,
+        GPSLocationTypes = Location,
+        Camera = 1,
+        CameraRestricted = Camera,
+        Storage = 2,
+        DrawOver = 3,
+        DrawOverApps = DrawOver,
+        SystemAlertWindow = DrawOver,
+        Notifications = 4,
+        Notification = Notifications
     }
 }

@@ -5,9 +5,13 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.Enums
     /// </summary>
     public enum ProviderErrorStatusEnum
     {
-        None,
-        NotInstalled,
-        NotLoggedIn,
-        VinNotEnrolled
+        None = 0,
+        Empty = None,
+        NotInstalled = 1,
+        AppNotInstalled = NotInstalled,
+        NotLoggedIn = 2,
+        UnableToAccessVehicleDataApi = NotLoggedIn,
+        VinNotEnrolled = 3,
+        VinNotFound = VinNotEnrolled
     }
 }

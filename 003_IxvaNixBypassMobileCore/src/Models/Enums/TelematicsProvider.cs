@@ -8,26 +8,40 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.Enums
     /// </summary>
     public enum TelematicsProvider
     {
-        None,
+        None = 0,
+        NONE = None,
+        NotDetected = None,
+        PPMobile = None,
 
-        Omnitracs,
+        Omnitracs = 1,
+        Omnitracs_OTR = Omnitracs,
+        Ignition = Omnitracs,
 
-        Pedigree,
+        Pedigree = 2,
+        Pedigree_Scoutr = Pedigree,
 
-        OpenCab,
+        OpenCab = 3,
 
-        GenericLaunchIntentTSP,
+        GenericLaunchIntentTSP = 4,
 
-        Testid,
+        Testid = 5,
 
-        Eroad,
+        Eroad = 6,
+        EROAD = Eroad,
 
-        Samsara,
+        Samsara = 7,
 
         [Display(ShortName = "Geotab")]
-        Geotab,
+        Geotab = 8,
 
         [Display(ShortName = "Platform Science")]
-        PlatformScience
+        PlatformScience = 9,
+        Ixvanix = PlatformScience,
+
+        Google = 10,
+
+        Zonar = 11,
+
+        Unknown = 12
     }
 }

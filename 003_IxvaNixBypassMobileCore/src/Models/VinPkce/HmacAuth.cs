@@ -16,5 +16,10 @@ namespace IxvaNix.Bypass.Mobile.Core.Models.VinPkce
 		public string Vin { get; set; }
 
 		public long RequestTs { get; set; }
+
+		/// <summary>
+		/// The id of the TSP API key the HMAC is made with (TspApiKey.Id).
+		/// </summary>
+		public string ApiKeyId { get; set; }
 	}
 }
