@@ -80,13 +80,13 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
         {
             AppSetting loginSetting = await _appSettingsService.GetGlobalSetting(AppSettingName.LastLoginUsername.ToString());
             // No remembered username means the driver must log in manually first.
-            if (loginSetting.Username == null)
+            if (string.IsNullOrEmpty(loginSetting?.Value))
             {
                 _isInitialized = false;
                 NavigateToErrorPage(TelematicsIntegrationErrorType.LOGIN);
                 return false;
             }
-            var isSuccess = await _authService.SignIn(loginSetting.Username);
+            var isSuccess = await _authService.SignIn(loginSetting.Value);
             // A failed sign-in returns false without setting the flag or showing an error, so the
             // later steps still run.
             if (!isSuccess) return false;
@@ -132,8 +132,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
                 NavigateToErrorPage(TelematicsIntegrationErrorType.VEHICLE_PROFILE);
                 return;
             }
-            // Only reached with a non-null result, so Value cannot throw here.
-            Vehicle.DeviceType = deviceType.Value;
+            Vehicle.DeviceType = deviceType.DeviceType;
         }
 
         private async Task AssignVehicle()
@@ -147,7 +146,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
             // Not awaited, so navigation happens without waiting for the permission prompt or its
             // result.
             _permissionsService.IsLocationAllowed(true);
-            _telematicsIntegrationRouter.NavigateToDrivingMode(Vehicle);
+            _telematicsIntegrationRouter.NavigateToDrivingMode(Vehicle, null);
         }
 
         private void NavigateToErrorPage(TelematicsIntegrationErrorType error)

@@ -37,9 +37,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
         {
             int result = 0;
 
-            var props = await Get(username);
-            // Get(username) also returns "{ALLUSERS}" rows, so DeleteAll removes shared settings
-            // too. The return value is the total number of rows deleted.
+            // Only this user's own rows: Get(username) would also return the "{ALLUSERS}" rows.
+            // The return value is the total number of rows deleted.
+            var props = await _connection.Table<AppSetting>().Where(x => x.Username.Equals(username)).ToListAsync();
             if (props?.Count > 0)
             {
                 foreach (AppSetting prop in props)

@@ -10,12 +10,12 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
     public class NtpRepository : INtpRepository
     {
         /// <summary>
-        /// Queries pool.ntp.org over UDP and returns the server's transmit time converted to local
-        /// time. Socket errors are logged and rethrown.
+        /// Queries pool.ntp.org:123 (or the host:port in IXVANIX_NTP) over UDP and returns the
+        /// server's transmit time converted to local time. Socket errors are logged and rethrown.
         /// </summary>
         public async Task<DateTimeOffset> GetNtpTime()
         {
-            string server = "pool.ntp.org";
+            var server = (Environment.GetEnvironmentVariable("IXVANIX_NTP") ?? "pool.ntp.org:123").Split(':');
             // NTP message size (RFC 2030)
             var ntpData = new byte[48];
 
@@ -24,9 +24,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
 
             // Uses the first resolved address only, and the DNS lookup is blocking, so it runs on
             // the thread pool.
-            var remoteHost = await Task.Run(() => Dns.GetHostEntry(server).AddressList[0]);
+            var remoteHost = await Task.Run(() => Dns.GetHostAddresses(server[0])[0]);
 
-            var remoteEP = new IPEndPoint(remoteHost, 123);
+            var remoteEP = new IPEndPoint(remoteHost, int.Parse(server[1]));
             ////The UDP port number assigned to NTP is 123
             using (var socket = new Socket(remoteEP.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
             {

@@ -5,7 +5,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
-using IxvaNix.Bypass.Mobile.Core.Constants;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Repositories;

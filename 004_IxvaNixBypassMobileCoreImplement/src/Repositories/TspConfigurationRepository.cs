@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using IxvaNix.Bypass.Mobile.Core.Constants;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Repositories;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;

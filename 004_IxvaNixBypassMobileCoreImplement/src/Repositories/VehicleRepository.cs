@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using IxvaNix.Bypass.Mobile.Core.Constants;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Repositories;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;

@@ -50,8 +50,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
                 await _storageService.Save("AlertSettings", alertSetting);
 
-                // The cache is rebuilt through Get, but Get returns at once while a cached config
-                // exists, so settings from an earlier refresh remain in use.
+                // The cache is cleared first, so Get rebuilds it from the settings just saved.
+                _derivedConfig = null;
                 _derivedConfig = await Get();
             }
             catch (Exception ex)

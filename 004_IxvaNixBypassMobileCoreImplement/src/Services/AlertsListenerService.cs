@@ -23,6 +23,7 @@ using System.Threading.Tasks;
 using Serilog;
 using Microsoft.AppCenter.Analytics;
 using FMTimer = IxvaNix.Bypass.Mobile.Core.Generic.Timer;
+using TripPoint = IxvaNix.Bypass.Mobile.Core.Models.TripPoint;
 using Xamarin.Forms;
 
 namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
@@ -249,8 +250,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     var circle = new Circle(alert.Radius, alert.Latitude, alert.Longitude, new SpeedGuard(5));
 
                     GeofenceManager.Current.RegisterGeofence(alert.LookupId, circle, false,
-                        geofenceEnterCallback: AlertEnterCallback,
-                        geofenceExitCallback: AlertExitCallback);
+                        entered: AlertEnterCallback,
+                        exited: AlertExitCallback);
 
                     _registeredAlerts.Add(alert.LookupId);
                 }
@@ -260,8 +261,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     var directionalCircle = new CircleWithBearing(alert.Latitude, alert.Longitude, directionDegrees, alert.Radius, 45, new SpeedGuard(5));
 
                     GeofenceManager.Current.RegisterGeofence(alert.LookupId, directionalCircle, false,
-                    geofenceEnterCallback: AlertEnterCallback,
-                        geofenceExitCallback: AlertExitCallback);
+                    entered: AlertEnterCallback,
+                        exited: AlertExitCallback);
 
                     _registeredAlerts.Add(alert.LookupId);
                 }
@@ -272,8 +273,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     var outerGeofenceId = "outer_" + alert.LookupId;
 
                     GeofenceManager.Current.RegisterGeofence(outerGeofenceId, outergeoFenceCircle, false,
-                        geofenceEnterCallback: OutergeofenceEnterCallback,
-                        geofenceExitCallback: OutergeofenceExitCallback);
+                        entered: OutergeofenceEnterCallback,
+                        exited: OutergeofenceExitCallback);
 
                     // Only the base id is tracked, even though the geofence is registered under
                     // the "outer_" id. The unregister step above therefore removes both.
@@ -318,8 +319,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     .AddTimeDelayFilter(TimeSpan.FromSeconds(2));
 
                 GeofenceManager.Current.RegisterGeofence(alert.LookupId, innergeofence, false,
-                    geofenceEnterCallback: AlertEnterCallback,
-                    geofenceExitCallback: AlertExitCallback);
+                    entered: AlertEnterCallback,
+                    exited: AlertExitCallback);
             }
         }
 

@@ -71,8 +71,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
         public async Task ClaimVehicleSession(string plate, string state)
         {
-            // Plate and state are upper-cased for the topic and comparisons, but the raw values
-            // are sent in the claim.
+            // Plate and state are upper-cased for the topic, the claim and comparisons, as Get and
+            // Release use them.
             _targetPlate = plate.ToUpper();
             _targetState = state.ToUpper();
 
@@ -85,7 +85,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             try
             {
                 await _notificationService.Subscribe("session:vehicle:" + _targetPlate + "_" + _targetState);
-                await _sessionRepository.ClaimSessionVehicle(plate, state, _notificationService.DeviceToken);
+                await _sessionRepository.ClaimSessionVehicle(_targetPlate, _targetState, _notificationService.DeviceToken);
                 _vehicleSessionStatus = SessionStatusType.IsClaimedByMe;
             }
             catch (Exception ex)

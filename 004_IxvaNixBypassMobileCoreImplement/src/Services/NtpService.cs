@@ -80,14 +80,10 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                 var elapsedTime = sw.Elapsed;
                 sw.Reset();
 
-                // A year of 1900 or earlier is treated as an invalid answer; it skips the retry
-                // increment, so the loop runs again without using up an attempt.
-                if (fetchedTime.Year <= 1900)
-                    continue;
-
-                // Samples that took 500 ms or more are never kept, because the round trip is
-                // reported as the margin of error.
-                if (elapsedTime < TimeSpan.FromMilliseconds(500) && elapsedTime < targetLatency)
+                // A year of 1900 or earlier is an invalid answer and is never kept, but it still
+                // uses up an attempt. Samples that took 500 ms or more are never kept either,
+                // because the round trip is reported as the margin of error.
+                if (fetchedTime.Year > 1900 && elapsedTime < TimeSpan.FromMilliseconds(500) && elapsedTime < targetLatency)
                 {
                     targetTime = fetchedTime;
                     targetNow = fetchedTimeNow;

@@ -5,13 +5,13 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
   using Helpers;
   using Microsoft.AppCenter.Analytics;
   using Models;
+  using IxvaNix.Bypass.Mobile.Core.Helpers;
   using IxvaNix.Bypass.Mobile.Core.Interfaces;
   using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
   using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
   using IxvaNix.Bypass.Mobile.Core.Models.Enums;
   using IxvaNix.Bypass.Mobile.Core.Routing;
   using IxvaNix.Common.Geofencing;
-  using IxvaNix.Common.Geofencing.CSharp;
   using IxvaNix.Common.Geofencing.Geofences;
   using IxvaNix.Common.Geofencing.Guards;
   using Serilog;
@@ -429,7 +429,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
           }
         }
 
-        MessagingCenter.Send(this, "Messages.Station.Decision", _decisionResult);
+        MessagingCenter.Send<ISiteListenerService, IxvaNix.Bypass.Mobile.Core.Models.DecisionResult>(this, "Messages.Station.Decision", _decisionResult);
 
         ProcessGeolocationEvent(GeolocationEventType.ICNEnter, args.TriggeredBy.ToCoreTripPoint());
       }
@@ -501,7 +501,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
           Id = _currentSite.Id,
           Name = _currentSite.SiteName,
           Priority = Models.Priority.Critical,
-          AlertType = IAlertTypes.WIM,
+          AlertType = BroadcastClassification.Site,
           AlertTypeCategory = "Messages.Station.Decision",
           AlertData = _decisionResult.ToString(),
           EnterOrExit = IsEnterOrExit.None
@@ -520,7 +520,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         Id = _currentSite.Id,
         Name = _currentSite.SiteName,
         Priority = Models.Priority.Critical,
-        AlertType = IAlertTypes.WIM,
+        AlertType = BroadcastClassification.Site,
         AlertTypeCategory = eventType.ToString(),
         EnterOrExit = eventType == GeolocationEventType.SiteExit ? IsEnterOrExit.IsExit : IsEnterOrExit.IsEnter
       });
@@ -558,14 +558,14 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         if (_milesRemaining != currentMiles && _milesRemaining != 0)
         {
           _milesRemaining = currentMiles;
-          MessagingCenter.Send(this, "Messages.Station.MilesRemaining.Updated", _milesRemaining ?? 0);
+          MessagingCenter.Send<ISiteListenerService, double>(this, "Messages.Station.MilesRemaining.Updated", _milesRemaining ?? 0);
 
           _nativeInteractionService.BroadcastEvent(new BroadcastEvent
           {
             Id = _currentSite?.Id,
             Name = _currentSite?.SiteName,
             Priority = Models.Priority.Critical,
-            AlertType = IAlertTypes.WIM,
+            AlertType = BroadcastClassification.Site,
             AlertTypeCategory = "Messages.Station.MilesRemaining.Updated",
             AlertData = _milesRemaining?.ToString() ?? "0",
             EnterOrExit = IsEnterOrExit.None
@@ -652,7 +652,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         // reads the current site and vehicle.
         ResetStationData();
         GeofenceExited(args);
-        MessagingCenter.Send(this, "SITE_GEOFENCE_EXIT", id);
+        MessagingCenter.Send<ISiteListenerService, string>(this, "SITE_GEOFENCE_EXIT", id);
         // Not awaited, so its exceptions are not observed here.
         PutTspAppBackIntoForeground();
       }
@@ -694,8 +694,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         CurrentGeofenceManager.RegisterGeofence(site.Id + "_e", siteExitTrigger, true, (obj, args) =>
         {
           var siteExitTrigger = new Circle(site.SiteExitRadius + _exitBuffer, site.SiteExitLatitude, site.SiteExitLongitude, new SpeedGuard(5));
-          CurrentGeofenceManager.UnregisterGeofence($"{_currentSite.SiteId}_e");
-          CurrentGeofenceManager.RegisterGeofence($"{site.SiteId}_e", siteExitTrigger, true, null, SiteExitCallback);
+          CurrentGeofenceManager.UnregisterGeofence(site.Id + "_e");
+          CurrentGeofenceManager.RegisterGeofence(site.Id + "_e", siteExitTrigger, true, null, SiteExitCallback);
         });
       }
       else
@@ -736,7 +736,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         Log.Debug("Decision Result: {result}", decision);
         _decisionResult = decision;
 
-        MessagingCenter.Send(this, "Messages.Station.Decision", _decisionResult);
+        MessagingCenter.Send<ISiteListenerService, IxvaNix.Bypass.Mobile.Core.Models.DecisionResult>(this, "Messages.Station.Decision", _decisionResult);
 
         // Fail is saved as the last decision only when a notification is allowed. Otherwise only
         // the in-memory result and the message are updated.

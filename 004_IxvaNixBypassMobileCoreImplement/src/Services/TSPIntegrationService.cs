@@ -50,7 +50,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                 // null in Signout.
                 PreviousTSP = _currentTSP;
                 _currentTSP = value;
-                AsyncHelper.FireAndForget(() => AppCenterManager.Current.Init(includeCrashes: false, includeAnalytics: true, reInit: false));
+                AsyncHelper.FireAndForget(() => AppCenterManager.Current.Init(refreshUser: false, refreshProvider: true, refreshDevice: false));
             }
         }
 
@@ -207,7 +207,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     tsp = new OpenCabTSP(config);
                     break;
                 case TelematicsProvider.Pedigree_Scoutr:
-                    tsp = new PedigreeTSP(config);
+                    tsp = new PedigreeTSP(config, null);
                     break;
                 case TelematicsProvider.Omnitracs_OTR:
                     tsp = new OmnitracsTSP(config);
@@ -272,7 +272,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     Log.Verbose("Before TryExitDrivingMode");
                     // Forced exit stops any running driving session before the integration page is
                     // shown, so the old vehicle's session cannot continue under the new provider.
-                    await _drivingModeRouter.TryExitDrivingMode(forceExit: true); //stop the currently running driving service in case it is in drive mode
+                    await _drivingModeRouter.TryExitDrivingMode(navigate: true); //stop the currently running driving service in case it is in drive mode
                     Log.Verbose("Navigating to TSPIntegrationPage");
                     await _telematicsIntegrationRouter.NavigateToTSPIntegrationPage();
 

@@ -88,7 +88,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                 {
                     Vin = vin,
                     TspId = tspId,
-                    DeviceId = dId
+                    DeviceId = dId,
+                    ApiKeyId = apiKey.Id
                 };
 
                 var result = await authService.AuthenticateTsp(req, apiKey.ApiKey);
