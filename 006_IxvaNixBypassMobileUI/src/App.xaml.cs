@@ -127,7 +127,7 @@ namespace IxvaNix.Bypass.Mobile.UI
                 var stream = new MemoryStream();
                 try
                 {
-                    LoggingHelper.GetLogFileZip(ref stream);
+                    LoggingHelper.GetLogFileZip(in stream);
                     var attachmentContent = stream.ToArray();
 
                     return LoggingHelper.GetErrorLogAttachments(attachmentContent);

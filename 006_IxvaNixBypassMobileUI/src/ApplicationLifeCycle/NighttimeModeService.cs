@@ -169,7 +169,7 @@ namespace IxvaNix.Bypass.Mobile.UI.ApplicationLifeCycle
                 {
                     try
                     {
-                        location = await Geolocation.GetLocationAsync();
+                        location = await Xamarin.Essentials.Geolocation.GetLocationAsync();
                     }
                     catch (Exception ex)
                     {

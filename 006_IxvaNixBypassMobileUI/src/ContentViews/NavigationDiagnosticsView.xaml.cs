@@ -1,5 +1,3 @@
-using IxvaNix.Bypass.Mobile.Core.Extensions;
-using IxvaNix.Bypass.Mobile.Core.ViewModels.ContentViewModels;
 using Xamarin.Forms;
 
 namespace IxvaNix.Bypass.Mobile.UI.ContentViews

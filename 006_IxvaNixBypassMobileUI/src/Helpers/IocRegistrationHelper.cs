@@ -1,5 +1,4 @@
 using FreshMvvm;
-using IxvaNix.Bypass.Mobile.Core.Implementation.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Implementation.Repositories;
 using IxvaNix.Bypass.Mobile.Core.Implementation.Services;
 using IxvaNix.Bypass.Mobile.Core.Interfaces;
@@ -72,6 +71,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             FreshIOC.Container.Register<IPkceRepository, PkceRepository>();
             FreshIOC.Container.Register<ITspConfigurationRepository, TspConfigurationRepository>();
             FreshIOC.Container.Register<IEulaAckRepository, EulaAckRepository>();
+            FreshIOC.Container.Register<ITelematicsRepository, TelematicsRepository>();
         }
 
         public static void RegisterByodServices()
@@ -85,6 +85,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             FreshIOC.Container.Register<IFileObjectPersistenceService, FileObjectPersistenceService>();
             FreshIOC.Container.Register<IAuthenticationServiceAgent, AuthenticationServiceAgent>();
             FreshIOC.Container.Register<IValidationService, ValidationService>();
+            FreshIOC.Container.Register<FluentValidation.IValidator<User>, IxvaNix.Bypass.Mobile.Core.Validators.UserValidator>();
             FreshIOC.Container.Register<IAppLifeCycleService, AppLifecycleService>();
             FreshIOC.Container.Register<IVehicleService, VehicleService>();
             FreshIOC.Container.Register<IDecisionService, DecisionService>();
@@ -103,6 +104,8 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             FreshIOC.Container.Register<ITelemetryService, TelemetryService>().AsSingleton();
             FreshIOC.Container.Register<IHeartBeatService, HeartBeatService>().AsSingleton();
             FreshIOC.Container.Register<ICodeValidationService, CodeValidationService>();
+            FreshIOC.Container.Register<ITelematicsService, TelematicsService>();
+            FreshIOC.Container.Register<IPermissionsService, PermissionsService>();
             FreshIOC.Container.Register<IVehicleAuthenticationService, VehicleAuthenticationService>();
             FreshIOC.Container.Register<IEULAAckUIService, EULAAckUIService>();
             FreshIOC.Container.Register<ITSPIntegrationService, TSPIntegrationService>().AsSingleton();

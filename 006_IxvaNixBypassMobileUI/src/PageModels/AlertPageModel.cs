@@ -9,7 +9,6 @@ using System;
 using System.Threading.Tasks;
 using FreshMvvm;
 using Xamarin.Forms;
-using IxvaNix.Bypass.Mobile.UI.UI;
 
 namespace IxvaNix.Bypass.Mobile.UI.PageModels
 {

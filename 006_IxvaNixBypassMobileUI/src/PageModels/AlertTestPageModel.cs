@@ -2,8 +2,6 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;
 using IxvaNix.Bypass.Mobile.Core.Routing;
-using IxvaNix.Bypass.Mobile.UI.UI;
-using IxvaNix.Bypass.Mobile.UI.UI.Map;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using System.Security.Authentication;
-using IxvaNix.Bypass.Mobile.Core.Forms;
 using IxvaNix.Bypass.Mobile.Core.Models;
 using Xamarin.Forms;
 using FreshMvvm;
@@ -15,7 +14,6 @@ using Serilog;
 using IxvaNix.Bypass.Mobile.Core.Security;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Resources;
-using IxvaNix.Bypass.Mobile.UI.Controls.Modal;
 using Xamarians.CropImage;
 using Xamarin.Essentials;
 
@@ -189,7 +187,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         /// </summary>
         async Task OnResumeChecks()
         {
-            var hasPermission = await _permissionsUIService.EnsurePermission(PPPermissions.Camera);
+            var hasPermission = await _permissionsUIService.EnsurePermission(PPPermissions.Camera, null, showSetting: false);
             ShouldShowSettingsUI = !hasPermission;
             ShouldShowCameraUI = hasPermission;
         }

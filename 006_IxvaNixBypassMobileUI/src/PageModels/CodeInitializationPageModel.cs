@@ -1,6 +1,5 @@
 using Plugin.DeviceInfo;
 using IxvaNix.Bypass.Mobile.Core;
-using IxvaNix.Bypass.Mobile.Core.Implementation.Localization;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;

@@ -251,7 +251,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 			base.ViewIsAppearing(sender, e);
 
 			Log.Verbose("DrivingModePageModel ViewIsAppearing isViewIsAppearingAfterAlertsCleared: {IsViewIsAppearingAfterAlertsCleared} isInitialViewAppearing {isInitialViewAppearing}", _isViewIsAppearingAfterAlertsCleared, _isInitialViewIsAppearing);
-			SetBusyFlag();
+			SetBusyFlag(true);
 
 			var vinSetting = await _settingsService.GetGlobalSetting(AppConstants.Settings.Vin);
 
@@ -361,7 +361,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 		/// </summary>
 		private async Task OnSessionRejected()
 		{
-			SetBusyFlag();
+			SetBusyFlag(true);
 			try
 			{
 				await _multipleDeviceService.ReleaseAllSessions(_plate, _state);

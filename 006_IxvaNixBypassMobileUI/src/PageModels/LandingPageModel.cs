@@ -291,7 +291,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             if (checkResult == AppVersionCheck.DeviceVersionCriticallyOutdated)
             {
                 SetBusyFlag(false);
-                await CoreMethods.PushSessionPopupPageModel<MinimumRequiredVersionPromptPageModel>(animate: true);
+                await CoreMethods.PushSessionPopupPageModel<MinimumRequiredVersionPromptPageModel>(null, animate: true);
                 return;
             }
             else if (checkResult == AppVersionCheck.DeviceVersionOutdated)
@@ -313,7 +313,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                     await _appVersionService.SetLastNotificationTimestampAsync(DateTimeOffset.Now);
                     SetBusyFlag(false);
 
-                    await CoreMethods.PushSessionPopupPageModel<MinimumRecommendedVersionPromptPageModel>(OnPromptContinue, animate: true);
+                    await CoreMethods.PushSessionPopupPageModel<MinimumRecommendedVersionPromptPageModel>(new EventHandler<PromptSelectionEventArguments>(OnPromptContinue), animate: true);
                     return;
                 }
             }
@@ -512,7 +512,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         private async Task RequestAppPermission()
         {
             await _permissionsUIService.EnsureRequiredPermissions(
-                permissions: _tspIntegrationService.CurrentTSP?.Configuration, requestFromUser: true, pushSettingsIfRequired: false);
+                _tspIntegrationService.CurrentTSP?.Configuration, showUISettings: false, continueOnDeny: true);
         }
         #endregion
 

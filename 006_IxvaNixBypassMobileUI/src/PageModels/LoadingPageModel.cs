@@ -2,8 +2,8 @@ using System;
 using System.Threading.Tasks;
 using FreshMvvm;
 using IxvaNix.Bypass.Mobile.Core;
-using IxvaNix.Bypass.Mobile.Core.Constants;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
+using IxvaNix.Bypass.Mobile.Core.Interfaces;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;
@@ -105,7 +105,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 
             // Permissions are not requested when another telematics app launched this one.
             if (!App.IsLaunchedByTSP)
-                await _permissionsUIService.EnsureRequiredPermissions(requestCamera: true, requestFiles: true);
+                await _permissionsUIService.EnsureRequiredPermissions(_tspIntegrationService.CurrentTSP?.Configuration, showUISettings: false, continueOnDeny: true);
            
             await RunPostVersionCheckSteps();
         }
@@ -151,7 +151,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 
             if (appVersionCheck == AppVersionCheck.BelowMinRequired)
             {
-                await CoreMethods.PushSessionPopupPageModel<MinimumRequiredVersionPromptPageModel>();
+                await CoreMethods.PushSessionPopupPageModel<MinimumRequiredVersionPromptPageModel>(null);
 
                 return false;
             }
@@ -167,7 +167,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                 if (delta.Days >= 1)
                 {
                     await _appVersionService.SetLastNotificationTimestampAsync(DateTimeOffset.Now);
-                    await CoreMethods.PushSessionPopupPageModel<MinimumRecommendedVersionPromptPageModel>(OnPromptContinue);
+                    await CoreMethods.PushSessionPopupPageModel<MinimumRecommendedVersionPromptPageModel>(new EventHandler<PromptSelectionEventArguments>(OnPromptContinue));
 
                     return false;
                 }

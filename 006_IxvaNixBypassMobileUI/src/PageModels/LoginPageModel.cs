@@ -10,7 +10,6 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using Plugin.DeviceInfo;
 using IxvaNix.Bypass.Mobile.Core.Models;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
-using IxvaNix.Bypass.Mobile.Core.Models.App_Events;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.UI.Pages;
 using IxvaNix.Bypass.Mobile.Core.Security;

@@ -9,7 +9,6 @@ using IxvaNix.Bypass.Mobile.Core.Models;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using System.Collections.ObjectModel;
 using IxvaNix.Bypass.Mobile.Core.Resources;
-using IxvaNix.Bypass.Mobile.Core.Models.App_Events;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
 using Microsoft.AppCenter.Analytics;
 using Plugin.Connectivity;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using FreshMvvm;
 using IxvaNix.Bypass.Mobile.UI.Extensions;
-using IxvaNix.Bypass.Mobile.UI.Enums;
 using System.Windows.Input;
 using Xamarin.Forms;
 

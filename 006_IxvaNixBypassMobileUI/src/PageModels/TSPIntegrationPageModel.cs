@@ -298,8 +298,8 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
          
             // Subscriptions are made in the constructor but removed here. If the same instance is
             // shown again after disappearing, it gets no more progress or error messages.
-            MessagingCenter.Unsubscribe<TSPIntegrationService>(this, "TPSAuthProgress");
-            MessagingCenter.Unsubscribe<TSPIntegrationService>(this, "TPSHandledError");
+            MessagingCenter.Unsubscribe<TSPIntegrationService, double>(this, "TPSAuthProgress");
+            MessagingCenter.Unsubscribe<TSPIntegrationService, TelematicsIntegrationErrorType>(this, "TPSHandledError");
         }
 
         public override void Init(object initData)

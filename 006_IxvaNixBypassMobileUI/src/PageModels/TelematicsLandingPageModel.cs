@@ -347,7 +347,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             // Guards again because Vin can be cleared between the prompt and the tap.
             if (!String.IsNullOrEmpty(Vin))
             {                
-                await _drivingModeRouter.PresentDrivingModeInterface(vehicle);
+                await _drivingModeRouter.PresentDrivingModeInterface(vehicle, null);
             }
         }
 

@@ -8,7 +8,6 @@ using IxvaNix.Bypass.Mobile.UI.PageModels;
 using IxvaNix.Bypass.Mobile.UI.Pages;
 using Serilog;
 using System.Windows.Input;
-using IxvaNix.Bypass.Mobile.UI.Utilities;
 using IxvaNix.Bypass.Mobile.Core;
 
 
@@ -106,9 +105,9 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             // they only take values once a matching context is set. UseSafeArea is read in this
             // base constructor, before any derived constructor body runs, so an override must not
             // depend on fields the derived class sets.
-            SetBinding(ErrorTextProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.ErrorText));
-            SetBinding(IsErrorMessageVisibleProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.IsErrorMessageVisible));
-            SetBinding(ErrorColorProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.ErrorColor));
+            this.SetBinding(ErrorTextProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.ErrorText));
+            this.SetBinding(IsErrorMessageVisibleProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.IsErrorMessageVisible));
+            this.SetBinding(ErrorColorProperty, nameof(IxvaNix.Bypass.Mobile.UI.PageModels.BasePageModel.ErrorColor));
             // Used only by the single non-Android toolbar item built in CreateToolbar.
             IosMoreOptionsCommand = new Command(DisplayMoreOptions);
 

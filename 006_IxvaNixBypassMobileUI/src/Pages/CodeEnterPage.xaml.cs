@@ -1,6 +1,5 @@
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
-using IxvaNix.Bypass.Mobile.Core.Interfaces.Services.Settings;
 using IxvaNix.Bypass.Mobile.UI.PageModels;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;

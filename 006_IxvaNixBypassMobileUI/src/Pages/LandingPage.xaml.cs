@@ -1,5 +1,4 @@
 using IxvaNix.Bypass.Mobile.UI.PageModels;
-using IxvaNix.Bypass.Mobile.UI.Theme;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using IxvaNix.Bypass.Mobile.UI.Theme;
 using Xamarin.Forms;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages

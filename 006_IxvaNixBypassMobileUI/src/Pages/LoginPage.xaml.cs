@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/LoginPage.xaml")]
     public partial class LoginPage : BasePage
     {
         private readonly StackLayout _userEntryElements;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/MinimumRecommendedVersionPromptPage.xaml")]
     public partial class MinimumRecommendedVersionPromptPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>

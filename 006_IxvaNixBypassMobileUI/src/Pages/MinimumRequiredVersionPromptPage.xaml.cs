@@ -2,7 +2,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/MinimumRequiredVersionPromptPage.xaml")]
     public partial class MinimumRequiredVersionPromptPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>

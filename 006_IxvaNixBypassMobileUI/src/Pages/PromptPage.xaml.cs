@@ -1,6 +1,5 @@
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Pages/PromptPage.xaml")]
     public partial class PromptPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/SelectVehiclePage.xaml")]
     public partial class SelectVehiclePage : CenteredContentBasePage
     {
         public override bool UseSafeArea => true;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/SettingsPage.xaml")]
     public partial class SettingsPage : CenteredContentBasePage
     {
         public override bool UseSafeArea => true;

@@ -1,6 +1,5 @@
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Pages/SignoutConfirmationPromptPage.xaml")]
     public partial class SignoutConfirmationPromptPage : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/SystemInfoPage.xaml")]
     public partial class SystemInfoPage : CenteredContentBasePage
     {
         public override bool UseSafeArea => true;

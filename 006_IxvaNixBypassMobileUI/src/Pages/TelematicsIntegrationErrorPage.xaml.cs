@@ -1,6 +1,5 @@
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Pages/TelematicsIntegrationErrorPage.xaml")]
     public partial class TelematicsIntegrationErrorPage : Xamarin.Forms.ContentPage
     {
         /// <summary>

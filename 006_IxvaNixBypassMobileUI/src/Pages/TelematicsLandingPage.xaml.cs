@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/TelematicsLandingPage.xaml")]
     public partial class TelematicsLandingPage : BasePage
     {
         public TelematicsLandingPage()

@@ -9,15 +9,8 @@ using IGestureRecognizer = Xamarin.Forms.IGestureRecognizer;
 
 namespace IxvaNix.Bypass.Mobile.UI.Pages
 {
-    [XamlFilePath("Pages/WeighStationPage.xaml")]
-    public class WeighStationPage : OrientationAwareBasePage
+    public partial class WeighStationPage : OrientationAwareBasePage
     {
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.StackLayout DecisionDescription;
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::FFImageLoading.Svg.Forms.SvgCachedImage DecisionImage;
-
         public WeighStationPage()
         {
             InitializeComponent();
@@ -54,14 +47,6 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
                 Grid.SetColumn(DecisionImage, 0);
                 Grid.SetColumnSpan(DecisionImage, 3);
             }
-        }
-
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(WeighStationPage));
-            this.DecisionDescription = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "DecisionDescription");
-            this.DecisionImage = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::FFImageLoading.Svg.Forms.SvgCachedImage>(this, "DecisionImage");
         }
     }
 }

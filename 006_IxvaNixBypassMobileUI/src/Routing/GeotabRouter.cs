@@ -102,7 +102,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Routing
                     if (authenticationResult.IsAuthenticated)
                     {
 
-                        DeviceType? deviceType =  AsyncHelper.RunSync(() => _vehicleService.GetDeviceType(GeotabFeatureHelper.VehicleIdentificationNumber));
+                        DeviceType? deviceType =  AsyncHelper.RunSync(() => _vehicleService.GetDeviceType(GeotabFeatureHelper.VehicleIdentificationNumber))?.DeviceType;
 
                         // A null device type means the authenticated lookup did not recognise this
                         // VIN.
@@ -141,7 +141,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Routing
 
             // Queued after the root switch, so driving mode is presented over the new main stack,
             // not the old one.
-            Device.BeginInvokeOnMainThread(() => _drivingModeRouter.PresentDrivingModeInterface(vehicle));
+            Device.BeginInvokeOnMainThread(() => _drivingModeRouter.PresentDrivingModeInterface(vehicle, null));
         }
 
         private void NavigateToError(GeotabErrorType errorType)

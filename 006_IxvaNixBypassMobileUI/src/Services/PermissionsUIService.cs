@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using IxvaNix.Bypass.Mobile.Core.Extensions;
 using IxvaNix.Bypass.Mobile.Core.Implementation.Permissions;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
@@ -13,7 +12,6 @@ using IxvaNix.Bypass.Mobile.UI.Pages;
 using Rg.Plugins.Popup.Extensions;
 using Serilog;
 using Xamarin.Essentials;
-using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using Permissions = Xamarin.Essentials.Permissions;
 
