@@ -11,7 +11,6 @@ using Android.Views;
 using FFImageLoading;
 using FFImageLoading.Forms.Platform;
 using FreshMvvm;
-using IxvaNix.Bypass.Mobile.Core.Extensions;
 using IxvaNix.Bypass.Mobile.Core.Generic;
 using IxvaNix.Bypass.Mobile.Core.Helpers;
 using IxvaNix.Bypass.Mobile.Core.Implementation.Helpers;
@@ -20,12 +19,9 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;
 using IxvaNix.Bypass.Mobile.Core.Models.Enums;
-using IxvaNix.Bypass.Mobile.Core.Models.Firestore;
 using IxvaNix.Bypass.Mobile.Core.Routing;
-using IxvaNix.Bypass.Mobile.Core.ViewModels;
 using IxvaNix.Bypass.Mobile.Droid.Dependencies;
 using IxvaNix.Bypass.Mobile.Droid.Extensions;
-using IxvaNix.Bypass.Mobile.Droid.NotificationActivities;
 using IxvaNix.Bypass.Mobile.Droid.Services;
 using IxvaNix.Bypass.Mobile.Droid.Services.Interfaces;
 using IxvaNix.Bypass.Mobile.UI;
@@ -37,6 +33,8 @@ using SVG.Forms.Plugin.Droid;
 using Xamarians.CropImage.Droid;
 
 using Timer = IxvaNix.Bypass.Mobile.Core.Generic.Timer;
+using GeolocationHelper = IxvaNix.Bypass.Mobile.Droid.Services.GeolocationHelper;
+using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace IxvaNix.Bypass.Mobile.Droid
@@ -414,6 +412,7 @@ namespace IxvaNix.Bypass.Mobile.Droid
         private void RegisterPlatformServices()
         {
             FreshIOC.Container.Register<ITSPPlatformService, TSPPlatformService>();
+            FreshIOC.Container.Register<ISecureStorageService, KeyStoreSecureStorageService>().AsSingleton();
         }
     }
 }

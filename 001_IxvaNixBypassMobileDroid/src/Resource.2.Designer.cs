@@ -7,6 +7,9 @@ namespace IxvaNix.Bypass.Mobile.Droid {
 		
 		public partial class Style {
 			
+			// aapt resource value: 0x7F100000
+			public const int MainTheme = 2131755008;
+			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

@@ -58,7 +58,7 @@ namespace FreshMvvm
             var registration = Find(type, name);
             if (registration != null)
             {
-                return registration.GetObject() ?? throw new InvalidOperationException($"{type} was registered as null");
+                return registration.GetObject();
             }
 
             if (name != null || !CanBuild(type, new HashSet<Type>()))
@@ -106,7 +106,7 @@ namespace FreshMvvm
             var registration = Find(type, null);
             if (registration != null)
             {
-                return registration.Instance != null || registration.ImplementationType != null;
+                return true;
             }
 
             return CanBuild(type, visiting);

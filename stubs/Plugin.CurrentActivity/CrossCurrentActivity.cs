@@ -1,11 +1,16 @@
-// Stands in for Plugin.CurrentActivity: CrossCurrentActivity.Current. Its members take the
-// Android platform's Activity and Bundle, so they come with the reference to stubs/Android.
+// Stands in for Plugin.CurrentActivity: CrossCurrentActivity.Current, the activity the app last
+// set (MainApplication's lifecycle callbacks set it) or passed to Init.
 using System;
+using Android.App;
+using Android.OS;
 
 namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
+        Activity Activity { get; set; }
+
+        void Init(Activity activity, Bundle bundle);
     }
 
     public static class CrossCurrentActivity
@@ -16,6 +21,9 @@ namespace Plugin.CurrentActivity
 
         sealed class CurrentActivityImplementation : ICurrentActivity
         {
+            public Activity Activity { get; set; }
+
+            public void Init(Activity activity, Bundle bundle) => Activity = activity;
         }
     }
 }

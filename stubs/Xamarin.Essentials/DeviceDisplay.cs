@@ -1,9 +1,10 @@
-// Stands in for Xamarin.Essentials DeviceDisplay: the phone's main display, a 1080 x 2340 pixel
-// portrait screen at density 2.625 until the phone stand-in sets another (a turn of the phone).
+// Stands in for Xamarin.Essentials DeviceDisplay: the phone's main display (Android.Host.Phone.Display);
+// it is landscape when wider than high.
 //
 // Host API: DeviceDisplay.SetMainDisplayInfo(new DisplayInfo(width, height, density, orientation))
-//           - raises MainDisplayInfoChanged on a change.
+//           - sets Phone.Display (a turn of the phone) and raises MainDisplayInfoChanged on a change.
 using System;
+using Android.Host;
 
 namespace Xamarin.Essentials
 {
@@ -42,7 +43,15 @@ namespace Xamarin.Essentials
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; private set; } = new DisplayInfo(1080, 2340, 2.625, DisplayOrientation.Portrait);
+        public static DisplayInfo MainDisplayInfo
+        {
+            get
+            {
+                var display = Phone.Display;
+                var orientation = display.WidthPixels > display.HeightPixels ? DisplayOrientation.Landscape : DisplayOrientation.Portrait;
+                return new DisplayInfo(display.WidthPixels, display.HeightPixels, display.Density, orientation);
+            }
+        }
 
         public static event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged;
 
@@ -50,7 +59,9 @@ namespace Xamarin.Essentials
         {
             if (displayInfo.Equals(MainDisplayInfo))
                 return;
-            MainDisplayInfo = displayInfo;
+            Phone.Display.WidthPixels = (int)displayInfo.Width;
+            Phone.Display.HeightPixels = (int)displayInfo.Height;
+            Phone.Display.Density = (float)displayInfo.Density;
             MainDisplayInfoChanged?.Invoke(null, new DisplayInfoChangedEventArgs(displayInfo));
         }
     }

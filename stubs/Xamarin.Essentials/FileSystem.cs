@@ -1,10 +1,10 @@
-// Stands in for Xamarin.Essentials FileSystem: the app's private folders. They live under the
-// folder in the environment variable IXVANIX_DATA (default: IxvaNix.Bypass.Mobile under the
-// user's local application data): AppDataDirectory is Documents there, the folder that
+// Stands in for Xamarin.Essentials FileSystem: the app's private folders. They live in the phone's
+// app data folder (Android.Host.Phone.DataDirectory: IXVANIX_DATA, else a temp folder):
+// AppDataDirectory is Documents there, the folder that
 // Environment.SpecialFolder.Personal also is under the Android stand-in (on Android both are the
 // app's files folder); CacheDirectory is cache there.
-using System;
 using System.IO;
+using Android.Host;
 
 namespace Xamarin.Essentials
 {
@@ -16,10 +16,7 @@ namespace Xamarin.Essentials
 
         internal static string Folder(string name)
         {
-            var root = Environment.GetEnvironmentVariable("IXVANIX_DATA");
-            if (string.IsNullOrEmpty(root))
-                root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "IxvaNix.Bypass.Mobile");
-            return Directory.CreateDirectory(Path.Combine(root, name)).FullName;
+            return Directory.CreateDirectory(Path.Combine(Phone.DataDirectory, name)).FullName;
         }
     }
 }

@@ -1,8 +1,7 @@
 // Stands in for Xamarin.Essentials Geolocation: the phone's location is the last point the phone
-// stand-in was given (null before the first).
-//
-// Host API: Geolocation.SetLocation(new Location(latitude, longitude)).
+// stand-in was given (Android.Host.Phone.LastLocation, set by Phone.GiveLocation; null before the first).
 using System.Threading.Tasks;
+using Android.Host;
 
 namespace Xamarin.Essentials
 {
@@ -21,10 +20,10 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        static volatile Location _location;
-
-        public static void SetLocation(Location location) => _location = location;
-
-        public static Task<Location> GetLocationAsync() => Task.FromResult(_location);
+        public static Task<Location> GetLocationAsync()
+        {
+            var last = Phone.LastLocation;
+            return Task.FromResult(last == null ? null : new Location(last.Latitude, last.Longitude));
+        }
     }
 }

@@ -1,12 +1,13 @@
 // Stands in for Xamarin.Essentials Permissions. A platform permission is granted when each
-// Android permission it needs is; their statuses are the phone's (granted unless the phone
-// stand-in says otherwise). A request shows no dialog: it answers with that status.
+// Android permission it needs is granted on the phone (Android.Host.Phone.GrantedPermissions);
+// else it is denied. A request shows no dialog: it answers with that status.
 //
-// Host API: Permissions.SetStatus("android.permission.CAMERA", PermissionStatus.Denied).
+// Host API: Permissions.SetStatus("android.permission.CAMERA", PermissionStatus.Denied) - grants
+//           (Granted) or withdraws (any other status) it in Phone.GrantedPermissions.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Host;
 
 namespace Xamarin.Essentials
 {
@@ -21,18 +22,21 @@ namespace Xamarin.Essentials
 
     public static class Permissions
     {
-        static readonly Dictionary<string, PermissionStatus> Statuses = new Dictionary<string, PermissionStatus>();
-
         public static void SetStatus(string androidPermission, PermissionStatus status)
         {
-            lock (Statuses)
-                Statuses[androidPermission] = status;
+            lock (Phone.GrantedPermissions)
+            {
+                if (status == PermissionStatus.Granted)
+                    Phone.GrantedPermissions.Add(androidPermission);
+                else
+                    Phone.GrantedPermissions.Remove(androidPermission);
+            }
         }
 
         static PermissionStatus GetStatus(string androidPermission)
         {
-            lock (Statuses)
-                return Statuses.TryGetValue(androidPermission, out var status) ? status : PermissionStatus.Granted;
+            lock (Phone.GrantedPermissions)
+                return Phone.GrantedPermissions.Contains(androidPermission) ? PermissionStatus.Granted : PermissionStatus.Denied;
         }
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()

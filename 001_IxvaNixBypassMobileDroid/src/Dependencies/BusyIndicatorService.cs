@@ -5,6 +5,7 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using Serilog;
 using FormsDevice = Xamarin.Forms.Device;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.BusyIndicatorService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.CustomOsFeatures))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     public class CustomOsFeatures : ICustomOsFeatures

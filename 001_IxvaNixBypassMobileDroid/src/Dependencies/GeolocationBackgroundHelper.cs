@@ -2,6 +2,7 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Droid.Services;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.GeolocationBackgroundHelper))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     /// <summary>

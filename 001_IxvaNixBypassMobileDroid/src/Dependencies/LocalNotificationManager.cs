@@ -66,6 +66,27 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             manager.Cancel(notificationId);
         }
 
+        public void CancelAll()
+        {
+            manager.CancelAll();
+        }
+
+        // Each kind has one fixed notification id, so an update posts that kind's notification again.
+        public void UpdateAlertNotification(string notificationId, string title, string message)
+        {
+            _ = CreateAlertNotification(title, message, null);
+        }
+
+        public void UpdateLocalNotification(string notificationId, string title, string message)
+        {
+            _ = CreateNotification(title, message);
+        }
+
+        public void UpdateApproachingWeighstationNotification(string title, string message, int notifId)
+        {
+            _ = CreateApproachingWeighStationNotification(title, message);
+        }
+
         public async Task<int> CreateAlertNotification(string title, string message, string imageSource)
         {
             // This is the default large icon. It is used when no image is given.

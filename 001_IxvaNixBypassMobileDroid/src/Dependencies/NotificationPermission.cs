@@ -2,6 +2,7 @@ using Android;
 using IxvaNix.Bypass.Mobile.Core.Interfaces;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.NotificationPermission))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     /// <summary>

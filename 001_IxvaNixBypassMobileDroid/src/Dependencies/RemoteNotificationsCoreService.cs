@@ -13,6 +13,7 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 using IxvaNix.Bypass.Mobile.Core.Models;
 using IxvaNix.Bypass.Mobile.Droid.Generic;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.RemoteNotificationsCoreService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     /// <summary>
@@ -56,10 +57,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 
         public async Task Subscribe(string tag)
         {
-            await Task.Run(() =>
-            {
-                RegisterTagWithHub(tag);
-            });
+            await Task.Run(() => RegisterTagWithHub(tag));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using SQLite;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.SQLiteConnectionService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     public class SQLiteConnectionService : ISQLiteConnectionService

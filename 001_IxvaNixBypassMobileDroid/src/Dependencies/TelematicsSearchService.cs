@@ -3,6 +3,7 @@ using Android.Content.PM;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.TelematicsSearchService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 {
     public class TelematicsSearchService:ITelematicsSearchService

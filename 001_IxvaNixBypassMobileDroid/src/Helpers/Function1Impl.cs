@@ -21,14 +21,9 @@ namespace IxvaNix.Bypass.Mobile.Droid.Helpers
 
         public Java.Lang.Object Invoke(Java.Lang.Object objParameter)
         {
-            try
-            {
-                // A wrong argument type, or an exception thrown by the action, is swallowed
-                // without logging.
-                var parameter = (T)objParameter;
-                OnInvoked?.Invoke(parameter);
-            }
-            catch (System.Exception) { }
+            // A wrong argument type, or an exception thrown by the action, reaches the caller.
+            var parameter = (T)objParameter;
+            OnInvoked?.Invoke(parameter);
 
             return null;
         }

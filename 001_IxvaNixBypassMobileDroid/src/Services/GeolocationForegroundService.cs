@@ -92,11 +92,11 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
                     Description = description
                 };
 
-                Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
+                Intent notificationIntent = new Intent(Android.App.Application.Context, typeof(MainActivity));
                 var manager = (NotificationManager)GetSystemService(NotificationService);
                 manager.CreateNotificationChannel(channel);
                 // Immutable is required for PendingIntents on Android 12 and later.
-                var pIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent, PendingIntentFlags.Immutable);
+                var pIntent = PendingIntent.GetActivity(Android.App.Application.Context, 0, notificationIntent, PendingIntentFlags.Immutable);
 
                 var notification = new NotificationCompat.Builder(this, id)
                     .SetContentIntent(pIntent)
@@ -109,9 +109,9 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
             }
             else
             {
-                Intent notificationIntent = new Intent(Application.Context, typeof(MainActivity));
+                Intent notificationIntent = new Intent(Android.App.Application.Context, typeof(MainActivity));
                 _manager = (NotificationManager)GetSystemService(NotificationService);
-                var pIntent = PendingIntent.GetActivity(Application.Context, 0, notificationIntent, PendingIntentFlags.Immutable);
+                var pIntent = PendingIntent.GetActivity(Android.App.Application.Context, 0, notificationIntent, PendingIntentFlags.Immutable);
 
                 // The builder without a channel id is used only below Android 8, where channels do
                 // not exist.
@@ -160,8 +160,8 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
             }
             else
             {
-                //if start action then start service
-                if (intent.Action == GeolocationHelper.START_ACTION)
+                //if start action (or the exported action) then start service
+                if (intent.Action != GeolocationHelper.STOP_ACTION)
                 {
                     if (_googlePlayServicesInstalled)
                     {
@@ -172,7 +172,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
                         StartLocationManagerService();
                     }
                 }
-                //otherwise, stop the service
+                //if stop action then stop the service
                 else
                 {
                     StopService();
@@ -317,6 +317,8 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
     public class GeolocationForegroundServiceBinder : Binder
     {
         private readonly GeolocationForegroundService service;
+
+        public bool IsBound { get; set; }
 
         public GeolocationForegroundServiceBinder(GeolocationForegroundService service)
         {

@@ -7,7 +7,6 @@ using Android.Content;
 using AndroidX.Core.Content;
 
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
-using IxvaNix.Bypass.Mobile.Core.Messages;
 using IxvaNix.Bypass.Mobile.UI.Services;
 
 using Serilog;

@@ -14,17 +14,17 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
     /// </summary>
     public class GeolocationServiceConnection : Java.Lang.Object, IServiceConnection
     {
-        public GeolocationServiceConnection(GeolocationServiceBinder binder)
+        public GeolocationServiceConnection(GeolocationForegroundServiceBinder binder)
         {
             if (binder != null)
                 Binder = binder;
         }
-        public GeolocationServiceBinder Binder { get; set; }
+        public GeolocationForegroundServiceBinder Binder { get; set; }
         public void OnServiceConnected(ComponentName name, IBinder service)
         {
             // A binder of another type is ignored, so Binder keeps its prior value and no event is
             // raised.
-            if (!(service is GeolocationServiceBinder serviceBinder))
+            if (!(service is GeolocationForegroundServiceBinder serviceBinder))
                 return;
 
             Binder = serviceBinder;

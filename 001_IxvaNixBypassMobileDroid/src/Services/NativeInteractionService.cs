@@ -19,6 +19,7 @@ using Android;
 using AndroidX.Core.Content;
 using Permission = Android.Content.PM.Permission;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Services.NativeInteractionService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Services
 {
     /// <summary>

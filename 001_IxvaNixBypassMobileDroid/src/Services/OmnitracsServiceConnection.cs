@@ -6,7 +6,6 @@ using Android.OS;
 
 using Com.Xata.Ignition.Communicator;
 
-using IxvaNix.Bypass.Mobile.Core.Messages;
 using IxvaNix.Bypass.Mobile.Droid.Constants;
 using IxvaNix.Bypass.Mobile.Droid.Models;
 using IxvaNix.Bypass.Mobile.Droid.Services.Interfaces;

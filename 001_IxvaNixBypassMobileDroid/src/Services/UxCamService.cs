@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Services.UxCamService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Services
 {
     public class UxCamService : IUxCamService

@@ -9,6 +9,7 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using Serilog;
 using Application = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxvaNix.Bypass.Mobile.Droid.Dependencies.OpenCab.OpenCabIntegrationService))]
 namespace IxvaNix.Bypass.Mobile.Droid.Dependencies.OpenCab
 {
     /// <summary>
@@ -90,7 +91,6 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies.OpenCab
             catch (System.Exception ex)
             {
                 Log.Error(ex, "Error scanning for providers");
-                return null;
             }
 
             return Task.FromResult(telematicProviderConfigurations);
