@@ -1,5 +1,7 @@
 // Stands in for FreshMvvm's IoC container (FreshIOC.Container / FreshTinyIOCBuiltIn.Current):
-// registrations by type, instances, singletons, and constructor injection for anything else.
+// registrations by type, instances, singletons, and constructor injection for anything else. An
+// interface (or abstract type) registered with its implementation is one shared instance; a class
+// registered as itself is made anew each time unless AsSingleton is asked.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +24,13 @@ namespace FreshMvvm
             where TInterface : class
             where TImplementation : class, TInterface
         {
-            return Add(typeof(TInterface), null, new RegisterOptions(this, typeof(TImplementation)));
+            var registration = new RegisterOptions(this, typeof(TImplementation));
+            if (typeof(TInterface).IsInterface || typeof(TInterface).IsAbstract)
+            {
+                registration.AsSingleton();
+            }
+
+            return Add(typeof(TInterface), null, registration);
         }
 
         public RegisterOptions Register<T>(T instance) where T : class
