@@ -1,3 +1,5 @@
+using FreshMvvm;
+using IxvaNix.Bypass.Mobile.Core.Routing;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.CodeDom.Compiler;
@@ -55,10 +57,10 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             }
             else if(_popupDisplayed)
             {
-                // Second press: close the popup, then leave driving mode by popping this page.
+                // Second press (a back press closes an open popup before it reaches this page):
+                // leave driving mode through the router, as the popup's End Driving Mode does.
                 _popupDisplayed = false;
-                PopupNavigation.Instance.PopAsync(true);
-                App.MainNavigationContainer.Navigation.PopAsync();
+                FreshIOC.Container.Resolve<IDrivingModeRouter>().ExitDrivingMode();
             }
             // Always true, so the system back action never runs on its own.
             return true;
