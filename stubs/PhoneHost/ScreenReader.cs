@@ -177,6 +177,12 @@ namespace PhoneHost
                 case Image image:
                     if (Tappable(image))
                         Add(into, "image", image, image.AutomationId, null, indent, item, " (tap)");
+                    else if (!string.IsNullOrEmpty(image.AutomationId))
+                        Add(into, "image", image, image.AutomationId,
+                            image.Source is FileImageSource file ? file.File
+                            : image.Source is UriImageSource uri ? uri.Uri?.ToString()
+                            : image.Source is StreamImageSource ? "stream"
+                            : "(empty)", indent, item, "");
                     return;
                 case ListView list:
                     WalkList(list, indent, into);
