@@ -1,8 +1,9 @@
 // Stands in for the Android platform: Xamarin.Forms.Platform.Android - Forms.Init (the platform
 // services Xamarin.Forms runs on: main-thread dispatch and timers on the phone's main loop, device
 // info, system resources), FormsAppCompatActivity (loads the Forms Application, turns the activity
-// lifecycle into Application start / sleep / resume, shows page Appearing / Disappearing as the
-// visible page changes, handles back, shows alerts, action sheets and prompts as Android.Host.Dialog),
+// lifecycle into Application start / sleep / resume, hands VIEW links to OnAppLinkRequestReceived,
+// shows page Appearing / Disappearing as the visible page changes, handles back, shows alerts,
+// action sheets and prompts as Android.Host.Dialog),
 // and the renderer base classes (nothing is drawn; a renderer only holds its element and native view).
 //
 // Host API: Phone.Dialogs lists the open dialogs, each printed when shown as one line
@@ -80,6 +81,22 @@ namespace Xamarin.Forms.Platform.Android
 
             MainLoop.AfterWork -= ShowVisiblePages;
             MainLoop.AfterWork += ShowVisiblePages;
+            CheckForAppLink(Intent);
+        }
+
+        protected override void OnNewIntent(global::Android.Content.Intent intent)
+        {
+            base.OnNewIntent(intent);
+            CheckForAppLink(intent);
+        }
+
+        /// <summary>A VIEW intent with a link reaches Application.OnAppLinkRequestReceived.</summary>
+        void CheckForAppLink(global::Android.Content.Intent intent)
+        {
+            var link = intent?.Data?.ToString();
+            if (intent?.Action != global::Android.Content.Intent.ActionView || string.IsNullOrWhiteSpace(link))
+                return;
+            _application?.SendOnAppLinkRequestReceived(new Uri(link));
         }
 
         static void Show(Dialog dialog)
