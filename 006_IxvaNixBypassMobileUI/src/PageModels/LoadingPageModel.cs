@@ -278,12 +278,12 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                     // that name must match here.
                     CoreMethods.SwitchOutRootNavigation("MainNavigation");
                 }
-                else
+                // With a telematics provider detected, its integration owns the navigation
+                // (integration page, driving mode or its error), so Login is not switched to.
+                else if (_tspIntegrationService.Provider == TelematicsProvider.NotDetected)
                 {
-                    // The login container is created only once, and only when no telematics
-                    // provider is detected. If it was never created, the switch below has no
-                    // container to use.
-                    if (App.LoginNavigationContainer == null && _tspIntegrationService.Provider == TelematicsProvider.NotDetected)
+                    // The login container is created only once.
+                    if (App.LoginNavigationContainer == null)
                     {
                         App.LoginNavigationContainer = new FreshNavigationContainer(FreshMvvm.FreshPageModelResolver.ResolvePageModel<LoginPageModel>(_loginParameters), "LoginNavigation");
                         ((NavigationPage)App.LoginNavigationContainer).BarBackgroundColor = Color.FromHex("#1E252D");
