@@ -24,14 +24,14 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             {
                 var promptSection = CreateSection(nameof(TspConnectPromptPageModel.ShowPrompt),
                     CreateLabel(nameof(TspConnectPromptPageModel.PromptText)),
-                    CreateButton(nameof(TspConnectPromptPageModel.LinkCommand)),
-                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand)));
+                    CreateButton(nameof(TspConnectPromptPageModel.LinkCommand), text: "Link"),
+                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand), text: "Skip"));
 
                 var launchSection = CreateSection(nameof(TspConnectPromptPageModel.ShowLaunchPrompt),
                     CreateLabel(nameof(TspConnectPromptPageModel.LaunchPromptTitle)),
                     CreateLabel(nameof(TspConnectPromptPageModel.LaunchPromptSubText)),
                     CreateButton(nameof(TspConnectPromptPageModel.LaunchTSPAppCommand), nameof(TspConnectPromptPageModel.LaunchTSPAppButtonText)),
-                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand)));
+                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand), text: "Skip"));
 
                 var networkErrorSection = CreateSection(nameof(TspConnectPromptPageModel.ShowNetworkConenctionError),
                     CreateLabel(nameof(TspConnectPromptPageModel.PromptErrorText)));
@@ -41,7 +41,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
                     CreateLabel(nameof(TspConnectPromptPageModel.ErrorCode)),
                     CreateLabel(nameof(TspConnectPromptPageModel.PromptErrorText)));
 
-                var appNameEntry = new Entry();
+                var appNameEntry = new Entry { Placeholder = "Application name" };
                 appNameEntry.SetBinding(Entry.TextProperty, nameof(TspConnectPromptPageModel.ApplicationName));
                 // TextChanged also fires when the ApplicationName binding writes text back, so the
                 // command runs for programmatic changes as well as typing. The null-conditional
@@ -51,7 +51,8 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
 
                 EntryFrame = new Frame { Content = appNameEntry };
 
-                lstSuggest = new ListView();
+                lstSuggest = new ListView { ItemTemplate = new DataTemplate(typeof(TextCell)) };
+                lstSuggest.ItemTemplate.SetBinding(TextCell.TextProperty, nameof(Core.Models.TelematicProviderConfiguration.Name));
                 lstSuggest.SetBinding(VisualElement.IsVisibleProperty, nameof(TspConnectPromptPageModel.ShowList));
                 lstSuggest.SetBinding(ItemsView<Cell>.ItemsSourceProperty, nameof(TspConnectPromptPageModel.FilteredList));
                 // SelectedItem is bound as well as handled in ItemTapped, so tapping a row updates
@@ -72,7 +73,8 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
                     EntryFrame,
                     lstSuggest,
                     notFoundError,
-                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand)));
+                    CreateButton(nameof(TspConnectPromptPageModel.LinkAppCommand), nameof(TspConnectPromptPageModel.FinalActionButtonText)),
+                    CreateButton(nameof(TspConnectPromptPageModel.SkipCommand), text: "Skip"));
 
                 return new StackLayout
                 {
@@ -103,12 +105,11 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             }
 
             /// <summary>
-            /// With no textPath the button gets no Text binding and shows whatever text it has by
-            /// default.
+            /// With no textPath the button shows the fixed text.
             /// </summary>
-            private static Button CreateButton(string commandPath, string textPath = null)
+            private static Button CreateButton(string commandPath, string textPath = null, string text = null)
             {
-                var button = new Button();
+                var button = new Button { Text = text };
                 button.SetBinding(Button.CommandProperty, commandPath);
                 if (textPath != null)
                 {
