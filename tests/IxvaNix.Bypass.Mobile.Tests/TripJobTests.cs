@@ -6,8 +6,8 @@ namespace IxvaNix.Bypass.Mobile.Tests
     static class TripJob
     {
         public const string ToLanding =
-            "permission SYSTEM_ALERT_WINDOW granted\nwait 2000\ntype UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\nwait 2000\n" +
-            "tap ViewAgreementButton\nscroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\n";
+            "permission SYSTEM_ALERT_WINDOW granted\nwait 4000\ntype UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\nwait 3000\n" +
+            "tap ViewAgreementButton\nscroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\nwait 3000\n";
 
         /// <summary>What the phone printed for the n-th (from 1) run of the command: up to the next command but a wait.</summary>
         public static string After(string output, string command, int n = 1)
@@ -32,9 +32,9 @@ namespace IxvaNix.Bypass.Mobile.Tests
         [Fact]
         public void StartTripOpensDrivingModeFollowsTheGpsAndBackLeavesItSoATripStartsAgain()
         {
-            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1002\nwait 2000\ntap StartTripButton\nwait 1000\n" +
-                "gps 41.70 -93.57 100 0\ngps 41.705 -93.57 100 0\nwait 1500\nback\ntap End Driving Mode\nwait 1000\ntap StartTripButton\nwait 1000\n" +
-                "back\nback\nback\nwait 1000\ntap StartTripButton\nwait 1000\nquit\n");
+            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1002\nwait 3000\ntap StartTripButton\nwait 2000\n" +
+                "gps 41.70 -93.57 100 0\ngps 41.705 -93.57 100 0\nwait 1500\nback\ntap End Driving Mode\nwait 1000\ntap StartTripButton\nwait 2000\n" +
+                "back\nback\nback\nwait 1000\ntap StartTripButton\nwait 2000\nquit\n");
 
             Assert.Contains("POST bypass-api.example/sessions/vehicles/IXV1002-IA", _backend.Log);
             var start = TripJob.After(output, "tap StartTripButton");
@@ -64,8 +64,8 @@ namespace IxvaNix.Bypass.Mobile.Tests
         [Fact]
         public void AVehicleHeldByAnotherDeviceAsksFirstCancelKeepsItContinueTakesItOver()
         {
-            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1003\nwait 2000\n" +
-                "tap StartTripButton\nwait 1000\ntap CancelButton\nwait 1000\ntap StartTripButton\nwait 1000\ntap ContinueHereButton\nwait 1000\nquit\n");
+            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1003\nwait 3000\n" +
+                "tap StartTripButton\nwait 2000\ntap CancelButton\nwait 1000\ntap StartTripButton\nwait 2000\ntap ContinueHereButton\nwait 1000\nquit\n");
 
             Assert.Contains("popup: VehicleSessionInUsePromptPage", TripJob.After(output, "tap StartTripButton"));
             var cancel = TripJob.After(output, "tap CancelButton");
