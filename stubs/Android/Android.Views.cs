@@ -40,6 +40,19 @@ namespace Android.Views
 
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
 
+        public int ScrollX { get; private set; }
+        public int ScrollY { get; private set; }
+
+        public void ScrollTo(int x, int y)
+        {
+            int oldX = ScrollX, oldY = ScrollY;
+            if (x == oldX && y == oldY)
+                return;
+            ScrollX = x;
+            ScrollY = y;
+            ScrollChange?.Invoke(this, new ScrollChangeEventArgs(this, x, y, oldX, oldY));
+        }
+
         public class ScrollChangeEventArgs : EventArgs
         {
             public ScrollChangeEventArgs(View v, int scrollX, int scrollY, int oldScrollX, int oldScrollY)

@@ -21,7 +21,7 @@ namespace PhoneHost
     public sealed class PhoneSession
     {
         public const string Commands =
-            "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | " +
+            "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | scroll <web view AutomationId|uri> | " +
             "answer <button|text> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
             "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
@@ -157,6 +157,8 @@ namespace PhoneHost
                     return Toggle(args);
                 case "answer":
                     return Answer(Unquote(rest));
+                case "scroll":
+                    return OnScreen(Unquote(rest), v => v.Target is WebView, ScrollToEnd);
                 case "gps":
                     if (args.Count != 4)
                         return "usage: gps <lat> <lon> <km/h> <heading>";
@@ -285,6 +287,18 @@ namespace PhoneHost
                 if (view != null)
                     return view;
             }
+            return null;
+        }
+
+        /// <summary>The user scrolls a web view to its end: the renderer registered for it gets its native view's scroll.</summary>
+        static string ScrollToEnd(ShownView view)
+        {
+            var type = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(view.Target.GetType());
+            if (type == null || !typeof(Xamarin.Forms.Platform.Android.WebViewRenderer).IsAssignableFrom(type))
+                return null;
+            var renderer = (Xamarin.Forms.Platform.Android.WebViewRenderer)Activator.CreateInstance(type, Phone.CurrentActivity);
+            renderer.SetElement((WebView)view.Target);
+            renderer.Control.ScrollTo(0, Math.Max(1, (int)(renderer.Control.ContentHeight * renderer.Control.Scale) - renderer.Control.Height));
             return null;
         }
 
