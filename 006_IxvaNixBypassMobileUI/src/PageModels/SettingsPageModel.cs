@@ -17,8 +17,10 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
     /// <summary>
     /// Settings screen model: each toggle's bound property holds the displayed choice, and a
     /// matching private field holds the last saved value, so a command saves only when the two
-    /// differ.
+    /// differ. Left unwoven by PropertyChanged.Fody, whose naming convention would take those
+    /// saved fields for the properties' own and skip any set equal to the saved value.
     /// </summary>
+    [PropertyChanged.DoNotNotify]
     public class SettingsPageModel : BasePageModel
     {
         private bool _fullScreenAlerts;
@@ -29,8 +31,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         private bool _showFullScreenAlertsToggle = Device.RuntimePlatform == Device.Android;
         private bool _showTransponderDecisions;
         private bool _allowLocationDataCollection;
-        private bool _allowForegroundSiteNotifications;
-        private bool _allowForegroundAlertNotifications;
+        // Unsaved foreground notification settings count as on, as the site and alert listeners take them.
+        private bool _allowForegroundSiteNotifications = true;
+        private bool _allowForegroundAlertNotifications = true;
         private string _username;
 
         private NighttimeModeSetting _setting;
@@ -606,9 +609,8 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 
         private async Task SetShowTransponderToggle()
         {
-            // Read as a user setting while SetShowTransponderDecisions saves it as a global
-            // setting under the same key.
-            var setting = await _settingsService.GetUserSetting("ShowTransponderDecisionsMode", _username);
+            // A global setting, as SetShowTransponderDecisions saves it and SiteListenerService reads it.
+            var setting = await _settingsService.GetGlobalSetting("ShowTransponderDecisionsMode");
             if (setting?.Value != null)
             {
                 // When parsing fails TryParse writes false, so a malformed value shows the toggle
