@@ -95,7 +95,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             // flag and a query name that the container cannot supply.
             FreshIOC.Container.Register<IOfflineSyncManager<SiteSync>>(new OfflineSyncManager<SiteSync>("https://sites-api.example/", false, "SiteQuery"));
             FreshIOC.Container.Register<IOfflineSyncManager<AlertTypeSync>>(new OfflineSyncManager<AlertTypeSync>("https://alerts-api.example/", false, "AlertTypeQuery"));
-            FreshIOC.Container.Register<INighttimeModeService, NighttimeModeService>();
+            FreshIOC.Container.Register<INighttimeModeService, NighttimeModeService>().AsSingleton();
             FreshIOC.Container.Register<IPermissionsUIService, PermissionsUIService>().AsSingleton();
             FreshIOC.Container.Register<IDeviceService, DeviceService>();
             FreshIOC.Container.Register<IAlertSettingsService, AlertSettingsService>();
