@@ -1,6 +1,6 @@
 // Stands in for the Android platform: Xamarin.Forms.Platform.Android - Forms.Init (the platform
 // services Xamarin.Forms runs on: main-thread dispatch and timers on the phone's main loop, device
-// info, system resources), FormsAppCompatActivity (loads the Forms Application, turns the activity
+// info, system resources, Application.Properties kept in the app's files), FormsAppCompatActivity (loads the Forms Application, turns the activity
 // lifecycle into Application start / sleep / resume, shows page Appearing / Disappearing as the
 // visible page changes, handles back, shows alerts, action sheets and prompts as Android.Host.Dialog),
 // and the renderer base classes (nothing is drawn; a renderer only holds its element and native view).
@@ -47,6 +47,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Ticker.SetDefault(new MainLoopTicker());
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            DependencyService.Register<IDeserializer, Deserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
         }
@@ -322,6 +323,29 @@ namespace Xamarin.Forms.Platform.Android
     sealed class SystemResourcesProvider : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>Application.Properties in the app's private files (PropertyStore.forms), kept across starts.</summary>
+    sealed class Deserializer : IDeserializer
+    {
+        static string FilePath => Path.Combine(Phone.DataDirectory, "PropertyStore.forms");
+
+        static System.Runtime.Serialization.DataContractSerializer Serializer => new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, object>));
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            if (!File.Exists(FilePath))
+                return Task.FromResult<IDictionary<string, object>>(null);
+            using var stream = File.OpenRead(FilePath);
+            return Task.FromResult<IDictionary<string, object>>((Dictionary<string, object>)Serializer.ReadObject(stream));
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            using var stream = File.Create(FilePath);
+            Serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+            return Task.CompletedTask;
+        }
     }
 
     /// <summary>Animation frames every 16 ms on the main loop while an animation runs.</summary>
