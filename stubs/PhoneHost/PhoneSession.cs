@@ -23,10 +23,10 @@ namespace PhoneHost
         public const string Commands =
             "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | scroll <web view AutomationId|uri> | " +
             "answer <button|text> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
-            "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
+            "tapnotification <id> | network on|off | permission <android permission> granted|denied | remoteconfig <key> <value> | install <package> [label] | " +
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
 
-        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
+        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network", "remoteconfig" };
 
         readonly ScreenReader _screen = new ScreenReader();
         readonly List<string> _events = new List<string>();
@@ -211,6 +211,12 @@ namespace PhoneHost
                     var permission = args[0].Contains('.') ? args[0] : "android.permission." + args[0];
                     Essentials.Permissions.SetStatus(permission, args[1] == "granted" ? Essentials.PermissionStatus.Granted : Essentials.PermissionStatus.Denied);
                     return $"permission {permission} {args[1]}";
+                case "remoteconfig":
+                    // The Firebase Remote Config console: the app sees the value after its next fetch.
+                    if (args.Count != 2)
+                        return "usage: remoteconfig <key> <value>";
+                    Firebase.RemoteConfig.FirebaseRemoteConfig.SetServerValue(args[0], args[1]);
+                    return $"remote config {args[0]} = {args[1]}";
                 case "install":
                     if (args.Count < 1)
                         return "usage: install <package> [label]";

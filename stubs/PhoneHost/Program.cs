@@ -1,7 +1,7 @@
 // Stands in for the Android device (the start): `PhoneHost [deep link]` starts the app and then
 // reads one command a line from standard input (a script can be piped in; # starts a comment),
 // printing each command and then the screen. Setup lines at the top of a piped script (install,
-// opencab, omnitracs install, permission, network) act on the phone before the app starts. What the
+// opencab, omnitracs install, permission, network, remoteconfig) act on the phone before the app starts. What the
 // phone shows as it happens (notifications, toasts, activities, links, dialogs) the Android
 // stand-in prints itself.
 using System;

@@ -90,6 +90,8 @@ namespace PhoneHost
                         (item.Order == ToolbarItemOrder.Secondary ? " (menu)" : "") + (item.IsEnabled ? "" : " (disabled)"));
             }
 
+            if (!TopPage.BackgroundColor.IsDefault)
+                Header.Add("background: " + TopPage.BackgroundColor.ToHex());
             Walk(TopPage, 0, null, Views);
 
             foreach (var dialog in Phone.Dialogs)
