@@ -1,9 +1,9 @@
 // Stands in for the Android platform: Xamarin.Forms.Platform.Android - Forms.Init (the platform
 // services Xamarin.Forms runs on: main-thread dispatch and timers on the phone's main loop, device
-// info, system resources, Application.Properties kept in the app's files), FormsAppCompatActivity (loads the Forms Application, turns the activity
-// lifecycle into Application start / sleep / resume, hands VIEW links to OnAppLinkRequestReceived,
-// shows page Appearing / Disappearing as the visible page changes, handles back, shows alerts,
-// action sheets and prompts as Android.Host.Dialog),
+// info, system resources, Application.Properties kept in the app's files), FormsAppCompatActivity
+// (loads the Forms Application, turns the activity lifecycle into Application start / sleep / resume,
+// hands VIEW links to OnAppLinkRequestReceived, shows page Appearing / Disappearing as the visible
+// page changes, handles back, shows alerts, action sheets and prompts as Android.Host.Dialog),
 // and the renderer base classes (nothing is drawn; a renderer only holds its element and native view).
 //
 // Host API: Phone.Dialogs lists the open dialogs, each printed when shown as one line
