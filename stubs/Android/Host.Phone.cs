@@ -1,6 +1,7 @@
 // Stands in for the Android platform: the device itself - the system services behind Context
 // (activity and service manager, broadcasts, package manager, notifications, toasts, location) and
-// the other apps on it. What the app shows or starts is printed as one line and kept in a list.
+// the other apps on it. What the app shows or starts (and broadcasts it addresses to another app) is
+// printed as one line and kept in a list.
 //
 // Host API (for the phone stand-in stubs/PhoneHost and for tests; see also MainLoop):
 //   Settings      Phone.PackageName ("com.ixvanix.motion"), Phone.DataDirectory (IXVANIX_DATA, else
@@ -309,6 +310,8 @@ namespace Android.Host
             BroadcastSent?.Invoke(intent);
 
             IEnumerable<Type> receivers;
+            if (intent.Component != null && intent.Component.PackageName != PackageName)
+                Print("[broadcast] " + intent);
             if (intent.Component != null)
                 receivers = new[] { FindAppType(intent.Component, typeof(BroadcastReceiver)) }.Where(t => t != null);
             else

@@ -1,7 +1,8 @@
 // Stands in for other apps on the phone that the app talks to: an OpenCab provider app (its content
 // provider answers "getVehicleInformation" with the VIN it was given) and the Omnitracs app
 // com.xata.ignition (its IPC communicator service answers register / connect / truck name / HOS
-// status, and it broadcasts the vehicle association events to the app that connected for them).
+// status, and it broadcasts the vehicle association events to the app that connected for them) with
+// the driver app that the app's provider list names for Omnitracs (cloud.milesahead.drive).
 // They speak the contracts as 001 names them (OpenCabVehicleInformationContract, XRSCommandConstants).
 using System.Collections.Generic;
 using Android.Content;
@@ -47,6 +48,7 @@ namespace PhoneHost
     {
         public const string PackageName = "com.xata.ignition";
         public const string ServiceClass = "com.xata.ignition.communicator.IPCCommunicator";
+        public const string DriverAppPackage = "cloud.milesahead.drive";
         const string Descriptor = "com.xata.ignition.communicator.IIPCCommunicator";
         const int TransactionSendCommandToServer = 1;
         const string EventAction = "com.xata.ignition.common.ipcevent.action.API_CALLBACK_EVENT_TRIGGERED";
@@ -68,6 +70,7 @@ namespace PhoneHost
             Current.Vin = vin;
             Current.TruckName = truckName ?? "Truck";
             Phone.InstallPackage(PackageName, "Omnitracs", PackageName + ".MainActivity");
+            Phone.InstallPackage(DriverAppPackage, "Omnitracs Drive", DriverAppPackage + ".MainActivity");
             Phone.ServiceBinders[PackageName + "/" + ServiceClass] = Current;
             return Current;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
+using IxvaNix.Bypass.Mobile.Core.Implementation.TelematicsServiceProviders;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Dependencies;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Repositories;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.TelematicsServiceProviders;
@@ -14,7 +15,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
 {
     /// <summary>
     /// Finds the telematics provider that launched the app, from the launch intent's
-    /// ixvanixmotion link or from its IntegrationPartner extra, and integrates it.
+    /// ixvanixmotion link or from its IntegrationPartner extra (and VIN extra), and integrates it.
     /// </summary>
     public class TSPPlatformService : ITSPPlatformService
     {
@@ -54,7 +55,11 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
                     var providers = await _openCabTelematicsService.ScanForProviders();
                     return await _tspIntegrationService.GetTSPFromProviderConfiguration(providers.FirstOrDefault(p => p.PackageName == packageId));
                 default:
-                    return await _tspIntegrationService.GetTSPFromProviderConfiguration(await _tspConfigurationRepository.GetTelematicProviderById(partner));
+                    var tsp = await _tspIntegrationService.GetTSPFromProviderConfiguration(await _tspConfigurationRepository.GetTelematicProviderById(partner));
+                    // A provider's own launch (WheelsInMotionReceiver) names the vehicle in the VIN extra.
+                    if (tsp is BaseTSP baseTsp && !string.IsNullOrWhiteSpace(oIntent.GetVin()))
+                        baseTsp.VIN = oIntent.GetVin();
+                    return tsp;
             }
         }
 

@@ -132,6 +132,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
                 NavigateToErrorPage(TelematicsIntegrationErrorType.VEHICLE_PROFILE);
                 return;
             }
+            Vehicle.DeviceId = deviceType.DeviceId;
             Vehicle.DeviceType = deviceType.DeviceType;
         }
 

@@ -16,7 +16,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.TelematicsServiceProviders
     public class BaseTSP : ITSP
     {
         public TelematicsProvider TelematicsProvider { get; protected set; }
-        public string VIN { get; protected set; } = string.Empty;
+        public string VIN { get; set; } = string.Empty;
         public string Name { get; protected set; } = string.Empty;
         public ReturnToTspBehavior ReturnToTSPOnAlertQueueCleared { get; protected set; }
         public ReturnToTspBehavior ReturnToTSPOnDriveMode { get; protected set; }
