@@ -38,16 +38,18 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 
+        public event EventHandler<ScrollChangeEventArgs> ScrollChange;
+
         public int ScrollX { get; private set; }
         public int ScrollY { get; private set; }
 
-        public event EventHandler<ScrollChangeEventArgs> ScrollChange;
-
-        /// <summary>Scrolls the view's content to the point and tells ScrollChange.</summary>
         public void ScrollTo(int x, int y)
         {
-            var (oldX, oldY) = (ScrollX, ScrollY);
-            (ScrollX, ScrollY) = (x, y);
+            int oldX = ScrollX, oldY = ScrollY;
+            if (x == oldX && y == oldY)
+                return;
+            ScrollX = x;
+            ScrollY = y;
             ScrollChange?.Invoke(this, new ScrollChangeEventArgs(this, x, y, oldX, oldY));
         }
 

@@ -1,9 +1,9 @@
 // Stands in for the Android device and its user: starts the app as Android does (MainApplication,
 // then MainActivity with the launcher intent or a VIEW intent for a deep link) on the phone's main
 // loop (stubs/Android), and carries out one command at a time - a touch, a typed text, a GPS fix, a
-// link, a broadcast, a push message, a swipe to the end of a web page, the back/home keys - then
-// waits until the main loop is idle and returns the screen (ScreenReader). Static state (the phone,
-// Forms, the app's container) means one session, and one app start, per process.
+// link, a broadcast, a push message, the back/home keys - then waits until the main loop is idle and
+// returns the screen (ScreenReader). Static state (the phone, Forms, the app's container) means one
+// session, and one app start, per process.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,15 +21,14 @@ namespace PhoneHost
     public sealed class PhoneSession
     {
         public const string Commands =
-            "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | " +
-            "answer <button|text> | scroll <web view AutomationId|url> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
-            "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
+            "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | scroll <web view AutomationId|uri> | " +
+            "answer <button|text> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
+            "tapnotification <id> | network on|off | permission <android permission> granted|denied | remoteconfig <key> <value> | install <package> [label] | " +
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
 
-        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
+        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network", "remoteconfig" };
 
         readonly ScreenReader _screen = new ScreenReader();
-        readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView> _webViews = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView>();
         readonly List<string> _events = new List<string>();
 
         public PhoneSession()
@@ -212,6 +211,12 @@ namespace PhoneHost
                     var permission = args[0].Contains('.') ? args[0] : "android.permission." + args[0];
                     Essentials.Permissions.SetStatus(permission, args[1] == "granted" ? Essentials.PermissionStatus.Granted : Essentials.PermissionStatus.Denied);
                     return $"permission {permission} {args[1]}";
+                case "remoteconfig":
+                    // The Firebase Remote Config console: the app sees the value after its next fetch.
+                    if (args.Count != 2)
+                        return "usage: remoteconfig <key> <value>";
+                    Firebase.RemoteConfig.FirebaseRemoteConfig.SetServerValue(args[0], args[1]);
+                    return $"remote config {args[0]} = {args[1]}";
                 case "install":
                     if (args.Count < 1)
                         return "usage: install <package> [label]";
@@ -291,16 +296,15 @@ namespace PhoneHost
             return null;
         }
 
-        /// <summary>Swipes a web view to the end of its page: its native view (made by the view's registered renderer, once) scrolls there.</summary>
-        string ScrollToEnd(ShownView view)
+        /// <summary>The user scrolls a web view to its end: the renderer registered for it gets its native view's scroll.</summary>
+        static string ScrollToEnd(ShownView view)
         {
-            var control = _webViews.GetValue((WebView)view.Target, web =>
-            {
-                dynamic renderer = Activator.CreateInstance(Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(web.GetType()) ?? typeof(Xamarin.Forms.Platform.Android.WebViewRenderer), Forms.Context);
-                renderer.SetElement(web);
-                return (Android.Webkit.WebView)renderer.Control;
-            });
-            control.ScrollTo(0, Math.Max(0, (int)(control.ContentHeight * control.Scale) - control.Height));
+            var type = Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(view.Target.GetType());
+            if (type == null || !typeof(Xamarin.Forms.Platform.Android.WebViewRenderer).IsAssignableFrom(type))
+                return null;
+            var renderer = (Xamarin.Forms.Platform.Android.WebViewRenderer)Activator.CreateInstance(type, Phone.CurrentActivity);
+            renderer.SetElement((WebView)view.Target);
+            renderer.Control.ScrollTo(0, Math.Max(1, (int)(renderer.Control.ContentHeight * renderer.Control.Scale) - renderer.Control.Height));
             return null;
         }
 
