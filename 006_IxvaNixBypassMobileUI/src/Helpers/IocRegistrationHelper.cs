@@ -86,7 +86,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             FreshIOC.Container.Register<IAuthenticationServiceAgent, AuthenticationServiceAgent>();
             FreshIOC.Container.Register<IValidationService, ValidationService>();
             FreshIOC.Container.Register<FluentValidation.IValidator<User>, IxvaNix.Bypass.Mobile.Core.Validators.UserValidator>();
-            FreshIOC.Container.Register<IAppLifeCycleService, AppLifecycleService>();
+            FreshIOC.Container.Register<IAppLifeCycleService, AppLifecycleService>().AsSingleton();
             FreshIOC.Container.Register<IVehicleService, VehicleService>();
             FreshIOC.Container.Register<IDecisionService, DecisionService>();
             FreshIOC.Container.Register<ICoreServices, CoreServices>();

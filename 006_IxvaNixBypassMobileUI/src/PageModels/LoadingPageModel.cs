@@ -223,9 +223,8 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 
                 //force the user to log in again after 29 days
                 var tokenRevokedDateString = revokeTokenSetting?.Value;
-                // DateTime.Parse throws on a null value. An exception here reaches the catch in
-                // RunPostVersionCheckSteps, and no page is opened.
-                var tokenRevokedDate = DateTime.Parse(tokenRevokedDateString);
+                // A missing or unreadable value leaves DateTime.MinValue, so the user signs in again.
+                DateTime.TryParse(tokenRevokedDateString, out var tokenRevokedDate);
                 var difference = DateTime.UtcNow - tokenRevokedDate;
 
                 // Sessions whose RefreshTokenRevoked time is 29 or more whole days before now are

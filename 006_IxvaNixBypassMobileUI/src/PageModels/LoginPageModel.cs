@@ -309,8 +309,8 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             }
 
             // A fresh User is made on every Init, so nothing typed in an earlier visit carries
-            // over. The loginParams built above are not applied to it.
-            User = new User();
+            // over; it starts with the last username.
+            User = new User { Username = loginParams.LastLoginUsername };
             base.Init(initData);
         }
 
