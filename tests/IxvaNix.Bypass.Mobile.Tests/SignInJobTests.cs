@@ -1,0 +1,56 @@
+using Xunit;
+
+namespace IxvaNix.Bypass.Mobile.Tests
+{
+    /// <summary>Issue 12: sign in, choose the vehicle, accept the EULA, reach Landing; signed in at the next start; sign out.</summary>
+    public class SignInJobTests : IClassFixture<BackendProcess>
+    {
+        readonly BackendProcess _backend;
+
+        public SignInJobTests(BackendProcess backend) => _backend = backend;
+
+        const string Setup = "permission SYSTEM_ALERT_WINDOW granted\nwait 3000\n";
+
+        [Fact]
+        public void SignInChoosesTheVehicleAcceptsTheEulaAndStaysSignedInUntilSignOut()
+        {
+            var data = AppHarness.NewDataFolder();
+
+            var output = AppHarness.RunPhone(_backend, Setup +
+                "type UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\ntap ViewAgreementButton\n" +
+                "scroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\ntype VehicleSearchBar 1002\nselect IXV1002\nquit\n", data);
+            var restart = AppHarness.RunPhone(_backend, Setup + "tap Log Out\nquit\n", data);
+
+            Assert.Contains("grant_type=password&username=driver1", _backend.Log);
+            Assert.Contains("GET telemetry-api.example/vehicles", _backend.Log);
+            Assert.Contains("POST registry-api.example/api/v1/eula", _backend.Log);
+            Assert.Contains("list[VehicleList] (1 items)", output);
+            Assert.Contains("== LandingPage (MainNavigation", output);
+            Assert.Contains("label[PlateNumberLabel]: License Plate: IXV1002", output);
+            Assert.Contains("label[BaseStateLabel]: Base State: IA", output);
+            // The next start goes past Login; sign out returns there with the last username.
+            var signOut = restart.IndexOf("> tap Log Out");
+            Assert.Contains("== LandingPage", restart.Substring(0, signOut));
+            Assert.DoesNotContain("LoginPage", restart.Substring(0, signOut));
+            Assert.Contains("entry[UsernameEntry]: \"driver1\"", restart.Substring(signOut));
+        }
+
+        [Fact]
+        public void AWrongPasswordShowsTheSignInError()
+        {
+            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry driver1\ntype PasswordEntry Wr0ngPassword\ntap LoginButton\nquit\n");
+
+            Assert.Contains("label[LoginErrorMessage]: The user name or password is incorrect.", output);
+            Assert.DoesNotContain("MainNavigation", output);
+        }
+
+        [Fact]
+        public void AnEmptyPasswordShowsTheValidationMessageAndSendsNothing()
+        {
+            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry emptycheck\ntap LoginButton\nquit\n");
+
+            Assert.Contains("label[LoginErrorMessage]: Password is required", output);
+            Assert.DoesNotContain("username=emptycheck", _backend.Log);
+        }
+    }
+}
