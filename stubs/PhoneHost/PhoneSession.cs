@@ -27,6 +27,7 @@ namespace PhoneHost
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
 
         static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
+        static readonly string[] TouchCommands = { "tap", "type", "select", "toggle", "scroll", "answer" };
 
         readonly ScreenReader _screen = new ScreenReader();
         readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView> _webViews = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView>();
@@ -46,6 +47,9 @@ namespace PhoneHost
 
         /// <summary>How long a command waits for the main loop to become idle.</summary>
         public int IdleTimeoutMs { get; set; } = 20000;
+
+        /// <summary>How long a touch waits for its view to show.</summary>
+        public int ViewWaitMs { get; set; } = 10000;
 
         public bool Started { get; private set; }
         public bool Exited { get; private set; }
@@ -106,6 +110,13 @@ namespace PhoneHost
             try
             {
                 message = Run(command, rest);
+                // As a user does, a touch waits for its view (or dialog) to show, up to ViewWaitMs: the screen may be on its way.
+                for (var waited = System.Diagnostics.Stopwatch.StartNew(); TouchCommands.Contains(command) && message != null && message.StartsWith("not found: ")
+                     && !message.Contains("a dialog is open") && waited.ElapsedMilliseconds < ViewWaitMs && !Exited;)
+                {
+                    MainLoop.RunFor(100, IdleTimeoutMs);
+                    message = Run(command, rest);
+                }
             }
             catch (Exception e)
             {
