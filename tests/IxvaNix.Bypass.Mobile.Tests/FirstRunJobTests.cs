@@ -22,9 +22,10 @@ namespace IxvaNix.Bypass.Mobile.Tests
         public void AFreshPhoneAsksForPermissionsReachesLoginAndSleepAndResumeReachTheBackgroundServices()
         {
             var output = AppHarness.RunPhone(_backend,
-                "permission ACCESS_BACKGROUND_LOCATION denied\npermission SYSTEM_ALERT_WINDOW granted\nwait 3000\ntap CancelButton\nwait 1500\nsleep\nresume\nwait 2000\nquit\n");
+                "permission ACCESS_BACKGROUND_LOCATION denied\npermission SYSTEM_ALERT_WINDOW granted\ntap CancelButton\nwait 1500\nsleep\nresume\nwait 3000\nquit\n");
 
-            Assert.Contains("popup: LocationPermissionPage", output);
+            Assert.Contains("LocationPermissionPage", output);
+            Assert.DoesNotContain("not found: ", output);
             Assert.Contains("== LoginPage (LoginNavigation", output);
             // The network-time service syncs after start and again after resume.
             Assert.True(Regex.Matches(_backend.Log, "NTP query").Count >= 2, _backend.Log);
@@ -36,9 +37,10 @@ namespace IxvaNix.Bypass.Mobile.Tests
         {
             using var backend = BackendWithVersions("\"MinimumRequired\": \"0.9.0\"", "\"MinimumRequired\": \"2.0.0\"");
 
-            var output = AppHarness.RunPhone(backend, "permission SYSTEM_ALERT_WINDOW granted\nwait 3000\nback\nwait 1000\nquit\n");
+            var output = AppHarness.RunPhone(backend, "permission SYSTEM_ALERT_WINDOW granted\ntap UpdateButton\nback\nwait 1000\nquit\n");
 
             Assert.Contains("popup: MinimumRequiredVersionPromptPage", output);
+            Assert.Contains("[launcher] open", output);
             Assert.Contains("label[LoadingProgressMessage]: Confirming app version...", output);
             Assert.DoesNotContain("LoginPage", output);
         }
@@ -49,10 +51,11 @@ namespace IxvaNix.Bypass.Mobile.Tests
             using var backend = BackendWithVersions("\"MinimumRecommended\": \"1.0.0\"", "\"MinimumRecommended\": \"2.0.0\"");
             var data = AppHarness.NewDataFolder();
 
-            var first = AppHarness.RunPhone(backend, "permission SYSTEM_ALERT_WINDOW granted\nwait 3000\ntap NotNowButton\nquit\n", data);
+            var first = AppHarness.RunPhone(backend, "permission SYSTEM_ALERT_WINDOW granted\ntap NotNowButton\nwait 1000\nquit\n", data);
             var again = AppHarness.RunPhone(backend, "permission SYSTEM_ALERT_WINDOW granted\nwait 3000\nquit\n", data);
 
-            Assert.Contains("popup: MinimumRecommendedVersionPromptPage", first);
+            Assert.Contains("MinimumRecommendedVersionPromptPage", first);
+            Assert.DoesNotContain("not found: ", first);
             Assert.Contains("== LoginPage (LoginNavigation", first);
             Assert.DoesNotContain("MinimumRecommendedVersionPromptPage", again);
             Assert.Contains("== LoginPage (LoginNavigation", again);

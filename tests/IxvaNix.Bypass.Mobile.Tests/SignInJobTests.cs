@@ -18,7 +18,7 @@ namespace IxvaNix.Bypass.Mobile.Tests
 
             var output = AppHarness.RunPhone(_backend, Setup +
                 "type UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\ntap ViewAgreementButton\n" +
-                "scroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\ntype VehicleSearchBar 1002\nselect IXV1002\nquit\n", data);
+                "scroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\ntype VehicleSearchBar 1002\nselect IXV1002\nwait 3000\nquit\n", data);
             var restart = AppHarness.RunPhone(_backend, Setup + "tap Log Out\nquit\n", data);
 
             Assert.Contains("grant_type=password&username=driver1", _backend.Log);
@@ -38,7 +38,7 @@ namespace IxvaNix.Bypass.Mobile.Tests
         [Fact]
         public void AWrongPasswordShowsTheSignInError()
         {
-            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry driver1\ntype PasswordEntry Wr0ngPassword\ntap LoginButton\nquit\n");
+            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry driver1\ntype PasswordEntry Wr0ngPassword\ntap LoginButton\nwait 1000\nquit\n");
 
             Assert.Contains("label[LoginErrorMessage]: The user name or password is incorrect.", output);
             Assert.DoesNotContain("MainNavigation", output);

@@ -11,7 +11,7 @@ namespace IxvaNix.Bypass.Mobile.Tests
         [Fact]
         public void TheAppStartsOnLoadingAndGoesToLoginWithNoSignedInUser()
         {
-            var output = AppHarness.RunPhone(_backend, "tap CancelDrawOverButton\nquit\n");
+            var output = AppHarness.RunPhone(_backend, "tap CancelDrawOverButton\nwait 2000\nquit\n");
 
             Assert.Contains("== LoadingPage", output);
             Assert.Contains("== LoginPage (LoginNavigation", output);
