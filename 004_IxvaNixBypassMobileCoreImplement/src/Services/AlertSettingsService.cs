@@ -137,6 +137,10 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             if (!settings.FeatureEnabled)
                 return false;
 
+            // Direction-less work zones follow the work-zone setting, as on the settings screen.
+            if (categoryName == AppConstants.Settings.AlertTypeCategoryDirectionLessWorkZone)
+                categoryName = AppConstants.Settings.AlertTypeCategoryWorkZone;
+
             if (!settings.DerivedAlertSettings.ContainsKey(categoryName))
                 return true;
 

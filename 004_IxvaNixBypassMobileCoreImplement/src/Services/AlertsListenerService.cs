@@ -602,14 +602,13 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
         void CalculateFetchFrequencyRadius()
         {
-            var motionAlertRadius = 112000;
-            // Both radii are fixed here. Any radius above 5000 m refetches 1000 m before its edge,
-            // so motion gives 112000 - 1000 = 111000 m and realtime gives 20000 - 1000 = 19000 m.
-            // A radius of 5000 m or less would instead refetch at 80 % of it, so 4000 gives 3200
-            // m.
+            var motionAlertRadius = 15000;
+            // Both radii are the 15 km the fetches ask for. Any radius above 5000 m refetches
+            // 1000 m before its edge, so both give 15000 - 1000 = 14000 m. A radius of 5000 m or
+            // less would instead refetch at 80 % of it, so 4000 gives 3200 m.
             _motionAlertFetchFrequency = motionAlertRadius > 5000 ? (motionAlertRadius - 1000) : (motionAlertRadius - (motionAlertRadius * 0.2f));
 
-            var realtimeIncidentRadius = 20000;
+            var realtimeIncidentRadius = 15000;
             _realtimeIncidentFetchFrequency = realtimeIncidentRadius > 5000 ? (realtimeIncidentRadius - 1000) : (realtimeIncidentRadius - (realtimeIncidentRadius * 0.2f));
         }
 
