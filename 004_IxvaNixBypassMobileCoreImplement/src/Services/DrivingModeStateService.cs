@@ -417,11 +417,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                 if (lastLocation != null && _currentSiteModel.MilesRemaining == null)
                 {
                     // Rounds the straight-line distance to the nearest tenth of a mile. For
-                    // example, 2.37 miles / 0.1 = 23.7, which rounds to 24, and 24 × 0.1 gives
-                    // about 2.4.
+                    // example, 2.37 miles gives 2.4.
                     double distanceToSite = Math.Round(GeolocationHelper.GetDistanceInMiles(lastLocation.Latitude, lastLocation.Longitude,
-                                                            siteSync.RampEntranceLatitude, siteSync.RampEntranceLongitude)
-                                                            / 0.1) * 0.1;
+                                                            siteSync.RampEntranceLatitude, siteSync.RampEntranceLongitude), 1);
 
                     _currentSiteModel.MilesRemaining = distanceToSite.ToString();
                 }

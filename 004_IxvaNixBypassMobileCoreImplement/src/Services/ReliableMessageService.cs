@@ -473,6 +473,10 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 				{
 					DisplayedDecision = decision,
 					EventLocalDeviceTimestamp = DateTimeOffset.Now,
+					LicensePlateNumber = _currentBE.LicensePlateNumber,
+					LicensePlateState = _currentBE.LicensePlateState,
+					Vin = _currentBE.Vin,
+					SiteId = _currentBE.SiteId
 				};
 			}
 		}

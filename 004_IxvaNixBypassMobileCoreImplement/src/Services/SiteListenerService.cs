@@ -551,7 +551,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                                                                _currentSite.RampEntranceLatitude, _currentSite.RampEntranceLongitude);
 
         // report miles remaining at 0.1 interval
-        var currentMiles = 0.1 * Math.Round(distance / 0.1);
+        var currentMiles = Math.Round(distance, 1);
 
         // Once the rounded distance reaches 0 it is never updated again for this site, because the
         // check rejects any change away from 0. Only ResetStationData clears it back to null.
@@ -753,7 +753,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
         PollForDecision();
       }
-      else
+      // A NoData poll that arrives after the ICN (which set the fallback) or after the exit (no
+      // site) changes nothing.
+      else if (decision != IxvaNix.Bypass.Mobile.Core.Models.DecisionResult.NoData)
       {
         Log.Debug("Decision Result: {result}", decision);
         _decisionResult = decision;
