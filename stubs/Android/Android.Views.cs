@@ -38,7 +38,18 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 
+        public int ScrollX { get; private set; }
+        public int ScrollY { get; private set; }
+
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
+
+        /// <summary>Scrolls the view's content to the point and tells ScrollChange.</summary>
+        public void ScrollTo(int x, int y)
+        {
+            var (oldX, oldY) = (ScrollX, ScrollY);
+            (ScrollX, ScrollY) = (x, y);
+            ScrollChange?.Invoke(this, new ScrollChangeEventArgs(this, x, y, oldX, oldY));
+        }
 
         public class ScrollChangeEventArgs : EventArgs
         {

@@ -1,7 +1,7 @@
 // Stands in for the Android device and its user: starts the app as Android does (MainApplication,
 // then MainActivity with the launcher intent or a VIEW intent for a deep link) on the phone's main
 // loop (stubs/Android), and carries out one command at a time - a touch, a typed text, a GPS fix, a
-// link, a broadcast, a push message, the back/home keys - then waits until the main loop is idle and
+// link, a broadcast, a push message, a swipe to the end of a web page, the back/home keys - then waits until the main loop is idle and
 // returns the screen (ScreenReader). Static state (the phone, Forms, the app's container) means one
 // session, and one app start, per process.
 using System;
@@ -22,13 +22,14 @@ namespace PhoneHost
     {
         public const string Commands =
             "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | " +
-            "answer <button|text> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
+            "answer <button|text> | scroll <web view AutomationId|url> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
             "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
 
         static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
 
         readonly ScreenReader _screen = new ScreenReader();
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView> _webViews = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView>();
         readonly List<string> _events = new List<string>();
 
         public PhoneSession()
@@ -157,6 +158,8 @@ namespace PhoneHost
                     return Toggle(args);
                 case "answer":
                     return Answer(Unquote(rest));
+                case "scroll":
+                    return OnScreen(Unquote(rest), v => v.Target is WebView, ScrollToEnd);
                 case "gps":
                     if (args.Count != 4)
                         return "usage: gps <lat> <lon> <km/h> <heading>";
@@ -285,6 +288,19 @@ namespace PhoneHost
                 if (view != null)
                     return view;
             }
+            return null;
+        }
+
+        /// <summary>Swipes a web view to the end of its page: its native view (made by the view's registered renderer, once) scrolls there.</summary>
+        string ScrollToEnd(ShownView view)
+        {
+            var control = _webViews.GetValue((WebView)view.Target, web =>
+            {
+                dynamic renderer = Activator.CreateInstance(Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(web.GetType()) ?? typeof(Xamarin.Forms.Platform.Android.WebViewRenderer), Forms.Context);
+                renderer.SetElement(web);
+                return (Android.Webkit.WebView)renderer.Control;
+            });
+            control.ScrollTo(0, Math.Max(0, (int)(control.ContentHeight * control.Scale) - control.Height));
             return null;
         }
 
