@@ -1,5 +1,6 @@
 // Stands in for FreshMvvm's IoC container (FreshIOC.Container / FreshTinyIOCBuiltIn.Current):
-// registrations by type, instances, singletons, and constructor injection for anything else.
+// registrations by type (one shared instance each, also without AsSingleton), instances, and
+// constructor injection (a new instance each time) for anything not registered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -160,6 +161,7 @@ namespace FreshMvvm
         {
             _container = container;
             ImplementationType = implementationType;
+            _isSingleton = true;
         }
 
         internal object Instance { get; private set; }
