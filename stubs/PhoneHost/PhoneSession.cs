@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Android.Content;
 using Android.Host;
@@ -24,9 +25,9 @@ namespace PhoneHost
             "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | " +
             "answer <button|text> | scroll <web view AutomationId|url> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
             "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
-            "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
+            "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | remoteconfig <key> <value> | timer <class> | quit";
 
-        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
+        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network", "remoteconfig" };
 
         readonly ScreenReader _screen = new ScreenReader();
         readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView> _webViews = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView>();
@@ -212,6 +213,14 @@ namespace PhoneHost
                     var permission = args[0].Contains('.') ? args[0] : "android.permission." + args[0];
                     Essentials.Permissions.SetStatus(permission, args[1] == "granted" ? Essentials.PermissionStatus.Granted : Essentials.PermissionStatus.Denied);
                     return $"permission {permission} {args[1]}";
+                case "remoteconfig":
+                    // The value on the Remote Config server; the app reads it after its next fetch.
+                    if (args.Count != 2)
+                        return "usage: remoteconfig <key> <value>";
+                    Firebase.RemoteConfig.FirebaseRemoteConfig.SetServerValue(args[0], args[1]);
+                    return $"remote config {args[0]} = {args[1]}";
+                case "timer":
+                    return args.Count == 1 ? FireTimers(args[0]) : "usage: timer <class>";
                 case "install":
                     if (args.Count < 1)
                         return "usage: install <package> [label]";
@@ -244,6 +253,32 @@ namespace PhoneHost
                 default:
                     return "unknown command: " + command + Environment.NewLine + "commands: " + Commands;
             }
+        }
+
+        /// <summary>
+        /// Instead of waiting for them: calls now, once, the callbacks of the timers that the app's own
+        /// instance of the class (as its container gives it out) holds, and waits until they finish.
+        /// </summary>
+        static string FireTimers(string className)
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.FullName.StartsWith("IxvaNix"))
+                .SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == className);
+            if (type == null)
+                return "not found: class " + className;
+            var service = FreshMvvm.FreshIOC.Container.Resolve(type);
+            var timers = service?.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .Where(f => f.FieldType == typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer))
+                .Select(f => (IxvaNix.Bypass.Mobile.Core.Generic.Timer)f.GetValue(service))
+                .Where(t => t != null && !t.IsCancellationRequested).ToList() ?? new List<IxvaNix.Bypass.Mobile.Core.Generic.Timer>();
+            if (timers.Count == 0)
+                return "not found: a running timer in " + className;
+            foreach (var timer in timers)
+            {
+                var field = typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer).GetField("_callback", BindingFlags.Instance | BindingFlags.NonPublic);
+                var state = typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(timer);
+                ((IxvaNix.Bypass.Mobile.Core.Generic.TimerCallback)field.GetValue(timer))(state).Wait();
+            }
+            return $"timer {className}: {timers.Count} fired";
         }
 
         string Omnitracs(List<string> args)
