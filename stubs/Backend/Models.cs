@@ -23,6 +23,8 @@ namespace Backend
     public class Seed
     {
         public int TokenLifetimeSeconds { get; set; } = 3600;
+        /// <summary>A refresh token is refused this many seconds after it was issued; 0: never.</summary>
+        public int RefreshTokenLifetimeSeconds { get; set; }
         public string ClientId { get; set; } = "ixvanix-mobile";
         public List<SeedUser> Users { get; set; } = new();
         public List<SeedVehicle> Vehicles { get; set; } = new();

@@ -75,7 +75,7 @@ identity.MapPost("/connect/token", async (HttpContext ctx) =>
         {
             string username = null;
             lock (state.Lock)
-                if (state.RefreshTokens.Remove(form["refresh_token"].ToString(), out var u)) username = u;
+                if (state.RefreshTokens.Remove(form["refresh_token"].ToString(), out var r) && r.ExpiresAt > DateTimeOffset.UtcNow) username = r.Username;
             var user = seed.Users.FirstOrDefault(x => x.Username == username);
             if (user == null) return TokenError("invalid_grant", "The refresh token is invalid or expired.");
             return UserToken(state, user);

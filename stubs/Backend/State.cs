@@ -35,7 +35,7 @@ namespace Backend
         public readonly Seed Seed;
         public readonly object Lock = new object();
         public readonly Dictionary<string, IssuedToken> AccessTokens = new();
-        public readonly Dictionary<string, string> RefreshTokens = new();            // refresh token -> username
+        public readonly Dictionary<string, (string Username, DateTimeOffset ExpiresAt)> RefreshTokens = new();   // refresh token -> username
         public readonly Dictionary<string, HashSet<string>> DevicePasswords = new(StringComparer.OrdinalIgnoreCase);
         public readonly HashSet<string> UsedCodes = new();
         public readonly Dictionary<string, PkceExchange> Pkce = new();                // device id -> exchange
@@ -62,7 +62,7 @@ namespace Backend
             lock (Lock)
             {
                 AccessTokens[access] = token;
-                if (refresh != null) RefreshTokens[refresh] = token.Username;
+                if (refresh != null) RefreshTokens[refresh] = (token.Username, Seed.RefreshTokenLifetimeSeconds > 0 ? DateTimeOffset.UtcNow.AddSeconds(Seed.RefreshTokenLifetimeSeconds) : DateTimeOffset.MaxValue);
             }
             return (access, refresh);
         }
