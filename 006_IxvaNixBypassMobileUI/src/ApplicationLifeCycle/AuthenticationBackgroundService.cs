@@ -7,6 +7,7 @@ using IxvaNix.Bypass.Mobile.Core.Models.Enums;
 using IxvaNix.Bypass.Mobile.Core.Routing;
 using FreshMvvm;
 using Serilog;
+using Xamarin.Forms;
 
 namespace IxvaNix.Bypass.Mobile.UI.ApplicationLifeCycle
 {
@@ -95,9 +96,17 @@ namespace IxvaNix.Bypass.Mobile.UI.ApplicationLifeCycle
                     authResult = await AuthenticationService.ReAuthenticate(user, ct);
                 }
                 
+                // A refused refresh ends the session: driving mode is left and the user is signed out
+                // as from the toolbar. No connection or a cancelled tick tries again later.
                 if (!authResult.IsAuthenticated && !authResult.IsNoInternetConnection)
                 {
                     var isCancelled = authResult.IsDueToCancellation;
+                    if (!isCancelled)
+                    {
+                        Log.Warning("Token refresh refused, signing out: {Error}", authResult.ErrorMessage);
+                        await _drivingModeRouter.TryExitDrivingMode(false);
+                        Device.BeginInvokeOnMainThread(() => MessagingCenter.Send((App)Application.Current, "TSP_SIGNOUT_REQUESTED"));
+                    }
                 }
             }
             catch (Exception ex)
