@@ -133,6 +133,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
                 return;
             }
             Vehicle.DeviceType = deviceType.DeviceType;
+            Vehicle.DeviceId = deviceType.DeviceId;
         }
 
         private async Task AssignVehicle()
