@@ -8,6 +8,7 @@
 //                 SpecialFolder.Personal is DataDirectory/Documents and isolated storage is under
 //                 DataDirectory/.local/share), Phone.Display, Phone.PlayServicesAvailable,
 //                 Phone.GrantedPermissions (runtime permissions granted; SYSTEM_ALERT_WINDOW is not),
+//                 Phone.Online (the network; off, the app's HTTP requests fail),
 //                 Phone.ProcessKiller (what KillProcess does; default Environment.Exit(0))
 //   The app       Phone.Start(application)          make it the running Application and run OnCreate
 //                 Phone.LauncherIntent()            the MAIN/LAUNCHER intent of the app's launcher activity
@@ -69,6 +70,7 @@ namespace Android.Host
         public static string DataDirectory { get; }
         public static DisplayMetrics Display { get; } = new DisplayMetrics { WidthPixels = 1080, HeightPixels = 2340, Density = 2.625f };
         public static bool PlayServicesAvailable { get; set; } = true;
+        public static bool Online { get; set; } = true;
 
         public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>
         {

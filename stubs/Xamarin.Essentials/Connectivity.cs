@@ -1,5 +1,5 @@
-// Stands in for Xamarin.Essentials Connectivity: the phone's network access, Internet until the
-// phone stand-in switches it.
+// Stands in for Xamarin.Essentials Connectivity: the phone's network access (stubs/Android's
+// Phone.Online), Internet until the phone stand-in switches it.
 //
 // Host API: Connectivity.SetNetworkAccess(NetworkAccess) - raises ConnectivityChanged on a change.
 using System;
@@ -24,7 +24,7 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+        public static NetworkAccess NetworkAccess => global::Android.Host.Phone.Online ? NetworkAccess.Internet : NetworkAccess.None;
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
@@ -32,7 +32,7 @@ namespace Xamarin.Essentials
         {
             if (access == NetworkAccess)
                 return;
-            NetworkAccess = access;
+            global::Android.Host.Phone.Online = access == NetworkAccess.Internet;
             ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
         }
     }
