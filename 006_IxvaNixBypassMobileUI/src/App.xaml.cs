@@ -184,6 +184,10 @@ namespace IxvaNix.Bypass.Mobile.UI
         {
             try
             {
+                // Reliable messages first: the loading page starts the app lifecycle, whose start
+                // loads the queue of failed messages and begins their retries.
+                FreshIOC.Container.Resolve<IReliableMessageService>();
+
                 // The app always starts on the loading page with no login container. If this
                 // fails, the error is only logged.
                 MainNavigationContainer = new FreshNavigationContainer(FreshPageModelResolver.ResolvePageModel<LoadingPageModel>(), "LoadingNavigation");
