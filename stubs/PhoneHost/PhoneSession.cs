@@ -173,8 +173,10 @@ namespace PhoneHost
                     return null;
                 case "broadcast":
                     if (args.Count == 0)
-                        return "usage: broadcast <action> [key=value ...]";
-                    var intent = new Intent(args[0]);
+                        return "usage: broadcast <action|package/class> [key=value ...]";
+                    // package/class: an explicit intent to that receiver, as an alarm's is.
+                    var component = args[0].Split('/', 2);
+                    var intent = component.Length == 2 ? new Intent().SetComponent(new ComponentName(component[0], component[1])) : new Intent(args[0]);
                     foreach (var (key, value) in Pairs(args.Skip(1)))
                     {
                         if (value.Quoted)
