@@ -134,7 +134,6 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
             }
             Vehicle.DeviceId = deviceType.DeviceId;
             Vehicle.DeviceType = deviceType.DeviceType;
-            Vehicle.DeviceId = deviceType.DeviceId;
         }
 
         private async Task AssignVehicle()
