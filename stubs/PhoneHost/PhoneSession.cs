@@ -1,9 +1,9 @@
 // Stands in for the Android device and its user: starts the app as Android does (MainApplication,
 // then MainActivity with the launcher intent or a VIEW intent for a deep link) on the phone's main
 // loop (stubs/Android), and carries out one command at a time - a touch, a typed text, a GPS fix, a
-// link, a broadcast, a push message, a swipe to the end of a web page, the back/home keys - then waits until the main loop is idle and
-// returns the screen (ScreenReader). Static state (the phone, Forms, the app's container) means one
-// session, and one app start, per process.
+// link, a broadcast, a push message, a swipe to the end of a web page, the back/home keys - then
+// waits until the main loop is idle and returns the screen (ScreenReader). Static state (the phone,
+// Forms, the app's container) means one session, and one app start, per process.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +27,8 @@ namespace PhoneHost
             "tapnotification <id> | network on|off | permission <android permission> granted|denied | install <package> [label] | " +
             "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | remoteconfig <key> <value> | timer <class> | quit";
 
-        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network", "remoteconfig" };
+        static readonly string[] SetupCommands = { "install", "opencab", "permission", "network" };
+        static readonly string[] TouchCommands = { "tap", "type", "select", "toggle", "scroll", "answer" };
 
         readonly ScreenReader _screen = new ScreenReader();
         readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView> _webViews = new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Android.Webkit.WebView>();
@@ -47,6 +48,9 @@ namespace PhoneHost
 
         /// <summary>How long a command waits for the main loop to become idle.</summary>
         public int IdleTimeoutMs { get; set; } = 20000;
+
+        /// <summary>How long a touch waits for its view to show.</summary>
+        public int ViewWaitMs { get; set; } = 10000;
 
         public bool Started { get; private set; }
         public bool Exited { get; private set; }
@@ -107,6 +111,13 @@ namespace PhoneHost
             try
             {
                 message = Run(command, rest);
+                // As a user does, a touch waits for its view (or dialog) to show, up to ViewWaitMs: the screen may be on its way.
+                for (var waited = System.Diagnostics.Stopwatch.StartNew(); TouchCommands.Contains(command) && message != null && message.StartsWith("not found: ")
+                     && !message.Contains("a dialog is open") && waited.ElapsedMilliseconds < ViewWaitMs && !Exited;)
+                {
+                    MainLoop.RunFor(100, IdleTimeoutMs);
+                    message = Run(command, rest);
+                }
             }
             catch (Exception e)
             {
