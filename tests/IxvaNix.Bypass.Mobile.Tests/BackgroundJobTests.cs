@@ -62,7 +62,7 @@ namespace IxvaNix.Bypass.Mobile.Tests
             // Omnitracs' sample callback integrates the vehicle named INT-TEST: its device id comes
             // from the device-type lookup (TelematicsIntegrationManager).
             using var backend = Background.BackendWith("\"OmniName\": \"TRK-102\"", "\"OmniName\": \"INT-TEST\"");
-            var (phone, log) = Background.Run(backend, "remoteconfig MaxTollsFeature true\n" + Background.SignedIn +
+            var (phone, log) = Background.Run(backend, Background.SignedIn + "remoteconfig MaxTollsFeature true\n" +
                 "broadcast com.omnitracs.mobile.sample.receiver.XrsCallbackReceived\nwait 3000\n" +
                 "gps 41.7800 -93.5700 100 0\nwait 700\ngps 41.7840 -93.5700 100 0\nwait 700\ngps 41.7880 -93.5700 100 0\nwait 700\n" +
                 "gps 41.7920 -93.5700 100 0\nwait 700\ntimer ITelemetryService\nquit\n");
