@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Android.Content;
 using Android.Host;
@@ -24,7 +25,7 @@ namespace PhoneHost
             "screen | tap <text|AutomationId> | type <AutomationId|Placeholder> <text> | select <item text> | toggle <AutomationId> [on|off] | scroll <web view AutomationId|uri> | " +
             "answer <button|text> | gps <lat> <lon> <km/h> <heading> | link <uri> | broadcast <action> [key=value ...] | push key=value ... | " +
             "tapnotification <id> | network on|off | permission <android permission> granted|denied | remoteconfig <key> <value> | install <package> [label] | " +
-            "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | quit";
+            "opencab <package> <VIN> [label] | omnitracs install <VIN> [truck name] | omnitracs associate|unassociate | back | sleep | resume | wait <ms> | timer <class> | quit";
 
         static readonly string[] SetupCommands = { "install", "opencab", "permission", "network", "remoteconfig" };
         static readonly string[] TouchCommands = { "tap", "type", "select", "toggle", "scroll", "answer" };
@@ -182,8 +183,10 @@ namespace PhoneHost
                     return null;
                 case "broadcast":
                     if (args.Count == 0)
-                        return "usage: broadcast <action> [key=value ...]";
-                    var intent = new Intent(args[0]);
+                        return "usage: broadcast <action|package/class> [key=value ...]";
+                    // package/class: an explicit intent to that receiver, as an alarm's is.
+                    var component = args[0].Split('/', 2);
+                    var intent = component.Length == 2 ? new Intent().SetComponent(new ComponentName(component[0], component[1])) : new Intent(args[0]);
                     foreach (var (key, value) in Pairs(args.Skip(1)))
                     {
                         if (value.Quoted)
@@ -228,6 +231,8 @@ namespace PhoneHost
                         return "usage: remoteconfig <key> <value>";
                     Firebase.RemoteConfig.FirebaseRemoteConfig.SetServerValue(args[0], args[1]);
                     return $"remote config {args[0]} = {args[1]}";
+                case "timer":
+                    return args.Count == 1 ? FireTimers(args[0]) : "usage: timer <class>";
                 case "install":
                     if (args.Count < 1)
                         return "usage: install <package> [label]";
@@ -260,6 +265,32 @@ namespace PhoneHost
                 default:
                     return "unknown command: " + command + Environment.NewLine + "commands: " + Commands;
             }
+        }
+
+        /// <summary>
+        /// Instead of waiting for them: calls now, once, the callbacks of the timers that the app's own
+        /// instance of the class (as its container gives it out) holds, and waits until they finish.
+        /// </summary>
+        static string FireTimers(string className)
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.FullName.StartsWith("IxvaNix"))
+                .SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == className);
+            if (type == null)
+                return "not found: class " + className;
+            var service = FreshMvvm.FreshIOC.Container.Resolve(type);
+            var timers = service?.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .Where(f => f.FieldType == typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer))
+                .Select(f => (IxvaNix.Bypass.Mobile.Core.Generic.Timer)f.GetValue(service))
+                .Where(t => t != null && !t.IsCancellationRequested).ToList() ?? new List<IxvaNix.Bypass.Mobile.Core.Generic.Timer>();
+            if (timers.Count == 0)
+                return "not found: a running timer in " + className;
+            foreach (var timer in timers)
+            {
+                var field = typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer).GetField("_callback", BindingFlags.Instance | BindingFlags.NonPublic);
+                var state = typeof(IxvaNix.Bypass.Mobile.Core.Generic.Timer).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(timer);
+                ((IxvaNix.Bypass.Mobile.Core.Generic.TimerCallback)field.GetValue(timer))(state).Wait();
+            }
+            return $"timer {className}: {timers.Count} fired";
         }
 
         string Omnitracs(List<string> args)
