@@ -36,6 +36,14 @@ namespace IxvaNix.Bypass.Mobile.Tests
             return dir;
         }
 
+        /// <summary>What the phone printed for the last run of that command, up to the next command.</summary>
+        public static string ScreenAfter(string output, string command)
+        {
+            var start = output.LastIndexOf("> " + command);
+            var end = output.IndexOf("\n> ", start + 1);
+            return output.Substring(start, (end < 0 ? output.Length : end) - start);
+        }
+
         /// <summary>Runs the app with the script (one command a line) and returns what the phone printed.</summary>
         public static string RunPhone(BackendProcess backend, string script, string dataFolder = null, string link = null, int timeoutMs = 240000)
         {

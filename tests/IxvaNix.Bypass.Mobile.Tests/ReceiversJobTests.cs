@@ -12,13 +12,6 @@ namespace IxvaNix.Bypass.Mobile.Tests
 
         public ReceiversJobTests(BackendProcess backend) => _backend = backend;
 
-        static string ScreenAfter(string output, string command)
-        {
-            var start = output.LastIndexOf("> " + command);
-            var end = output.IndexOf("\n> ", start + 1);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
-
         [Fact]
         public void OpenCabVehicleChangePostsTheReadyNotificationWhoseTapDrivesThatVin()
         {
@@ -28,9 +21,9 @@ namespace IxvaNix.Bypass.Mobile.Tests
 
             Assert.Contains("> " + changed + "\n[notification 959522721] Ixvanix Ready: Click to open Ixvanix and start driving mode", output);
             Assert.Contains("Intent_OpenCabEvent=1, Intent_IntegrationPartner=3, Intent_OpenCabPackageId=com.example.eld, Intent_VIN=3AKJHHDR2NSNB5678, Intent_NotificationId=959522721", output);
-            Assert.Contains("== DrivingModePage (MainNavigation", ScreenAfter(output, "wait 3000"));
+            Assert.Contains("== DrivingModePage (MainNavigation", AppHarness.ScreenAfter(output, "wait 3000"));
             Assert.Contains("grant_type=tsp_hmac&vin=3AKJHHDR2NSNB5678&tsp_id=OPENCAB", _backend.Log);
-            Assert.DoesNotContain("[notification", ScreenAfter(output, changed + " again=true"));
+            Assert.DoesNotContain("[notification", AppHarness.ScreenAfter(output, changed + " again=true"));
         }
 
         [Fact]
@@ -50,12 +43,12 @@ namespace IxvaNix.Bypass.Mobile.Tests
                 + wheels + "false VIN=1XKYD49X5LJ401234 IntegrationPartner=2\n" + wheels + "true IntegrationPartner=2\n"
                 + wheels + "true VIN=1XKYD49X5LJ401234 IntegrationPartner=2 launcherReceiverPackage=com.example.launcher launcherReceiverClass=.LaunchReceiver\nwait 3000\nquit\n");
 
-            Assert.DoesNotContain("[activity]", ScreenAfter(output, wheels + "false"));
-            Assert.DoesNotContain("[activity]", ScreenAfter(output, wheels + "true IntegrationPartner=2"));
-            var moving = ScreenAfter(output, wheels + "true VIN=");
+            Assert.DoesNotContain("[activity]", AppHarness.ScreenAfter(output, wheels + "false"));
+            Assert.DoesNotContain("[activity]", AppHarness.ScreenAfter(output, wheels + "true IntegrationPartner=2"));
+            var moving = AppHarness.ScreenAfter(output, wheels + "true VIN=");
             Assert.Contains("[broadcast] Intent { act=com.ixvanix.tsp.WHEELS_IN_MOTION.launcher cmp=com.example.launcher/com.example.launcher.LaunchReceiver", moving);
             Assert.Contains("[activity] Intent { flg=0x34000000 cmp=com.ixvanix.motion/IxvaNix.Bypass.Mobile.Droid.MainActivity", moving);
-            Assert.Contains("== DrivingModePage (MainNavigation", ScreenAfter(output, "wait 3000"));
+            Assert.Contains("== DrivingModePage (MainNavigation", AppHarness.ScreenAfter(output, "wait 3000"));
             Assert.Contains("\"TspId\":\"PEDIGREE\",\"Vin\":\"1XKYD49X5LJ401234\"}", _backend.Log);
         }
 
@@ -66,10 +59,10 @@ namespace IxvaNix.Bypass.Mobile.Tests
                 + "tapnotification 959522722\nwait 3000\nomnitracs unassociate\nquit\n");
 
             Assert.Contains("Registration with Omnitracs XRS api successful with client client-1", output);
-            Assert.Contains("[notification 959522722] Omnitracs Vehicle Associated", ScreenAfter(output, "omnitracs associate"));
-            Assert.Contains("== DrivingModePage (MainNavigation", ScreenAfter(output, "wait 3000"));
+            Assert.Contains("[notification 959522722] Omnitracs Vehicle Associated", AppHarness.ScreenAfter(output, "omnitracs associate"));
+            Assert.Contains("== DrivingModePage (MainNavigation", AppHarness.ScreenAfter(output, "wait 3000"));
             Assert.Contains("grant_type=tsp_hmac&vin=1FUJGLDR9MLMA9012&tsp_id=OMNITRACS", _backend.Log);
-            var unassociated = ScreenAfter(output, "omnitracs unassociate");
+            var unassociated = AppHarness.ScreenAfter(output, "omnitracs unassociate");
             Assert.Contains("Omnitracs Vehicle Disconnected", unassociated);
             Assert.Contains("== LoginPage (LoginNavigation", unassociated);
         }
@@ -84,7 +77,7 @@ namespace IxvaNix.Bypass.Mobile.Tests
             var output = AppHarness.RunPhone(backend, Setup + "wait 2000\ntype UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\nwait 3000\n"
                 + "broadcast com.omnitracs.mobile.sample.receiver.XrsCallbackReceived\nwait 2000\nquit\n");
 
-            Assert.Contains("== DrivingModePage (MainNavigation", ScreenAfter(output, "wait 2000"));
+            Assert.Contains("== DrivingModePage (MainNavigation", AppHarness.ScreenAfter(output, "wait 2000"));
             Assert.Contains("<-- 200 GET data-api-svc.example/omni/vehicle/INT-TEST", backend.Log);
             Assert.Contains("DeviceType=MobileOnly, DeviceId=880002", output);
         }

@@ -11,20 +11,13 @@ namespace IxvaNix.Bypass.Mobile.Tests
 
         public TspJobTests(BackendProcess backend) => _backend = backend;
 
-        static string ScreenAfter(string output, string command)
-        {
-            var start = output.LastIndexOf("> " + command);
-            var end = output.IndexOf("\n> ", start + 1);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
-
         [Fact]
         public void ADeepLinkSignsTheProviderInAndOpensDrivingModeForItsVehicle()
         {
             var output = AppHarness.RunPhone(_backend, Setup + "wait 3000\nquit\n", link: "ixvanixmotion://home/?vin=1XKYD49X5LJ401234&tsp=pedigree");
 
             Assert.Contains("Page Appearing TSPIntegrationPage", output);
-            Assert.Contains("== DrivingModePage (MainNavigation", ScreenAfter(output, "wait 3000"));
+            Assert.Contains("== DrivingModePage (MainNavigation", AppHarness.ScreenAfter(output, "wait 3000"));
             var log = _backend.Log;
             Assert.Contains("POST pkce-api.example/pkce [bearer] body: {\"DeviceId\":", log);
             Assert.Contains("\"TspId\":\"PEDIGREE\",\"Vin\":\"1XKYD49X5LJ401234\"}", log);
@@ -41,11 +34,11 @@ namespace IxvaNix.Bypass.Mobile.Tests
         {
             var output = AppHarness.RunPhone(_backend, Setup + "wait 2000\nlink ixvanixmotion://home/?vin=1XKYD49X5LJ409999&tsp=pedigree\nwait 2000\ntap Dismiss\nquit\n");
 
-            var error = ScreenAfter(output, "wait 2000");
+            var error = AppHarness.ScreenAfter(output, "wait 2000");
             Assert.Contains("== TSPIntegrationPage", error);
             Assert.Contains("VIN not found", error);
             Assert.Contains("We were unable to locate this vehicle identification number. Please try again.", error);
-            Assert.Contains("== LoginPage (LoginNavigation", ScreenAfter(output, "tap Dismiss"));
+            Assert.Contains("== LoginPage (LoginNavigation", AppHarness.ScreenAfter(output, "tap Dismiss"));
             Assert.Contains("\"Vin\":\"1XKYD49X5LJ409999\"", _backend.Log);
         }
 
@@ -55,9 +48,9 @@ namespace IxvaNix.Bypass.Mobile.Tests
             var output = AppHarness.RunPhone(_backend, Setup + "install edu.ndsu.cnse.pedigree.android.eobr Pedigree\nwait 2000\ntap LinkToTspButton\ntap Link\n"
                 + "type Application name Pe\nselect Pedigree\ntap Link App\ntap Launch Pedigree\nquit\n");
 
-            Assert.Contains("item: Pedigree", ScreenAfter(output, "type Application name Pe"));
-            Assert.Contains("label: Launch Pedigree from IxvaNix application on this device.", ScreenAfter(output, "tap Link App"));
-            var launched = ScreenAfter(output, "tap Launch Pedigree");
+            Assert.Contains("item: Pedigree", AppHarness.ScreenAfter(output, "type Application name Pe"));
+            Assert.Contains("label: Launch Pedigree from IxvaNix application on this device.", AppHarness.ScreenAfter(output, "tap Link App"));
+            var launched = AppHarness.ScreenAfter(output, "tap Launch Pedigree");
             Assert.Contains("[activity] Intent { act=android.intent.action.MAIN", launched);
             Assert.Contains("cmp=edu.ndsu.cnse.pedigree.android.eobr/", launched);
             Assert.Contains("== LoginPage (LoginNavigation", launched);
