@@ -4,12 +4,11 @@ using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
 namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 {
     /// <summary>
-    /// Keeps objects in memory for the running process. The store is static, so every instance the
-    /// container hands out sees the same entries.
+    /// Keeps objects in memory for the running process; the container hands out one shared instance.
     /// </summary>
     public class CacheService : ICacheService
     {
-        private static readonly ConcurrentDictionary<string, object> Cache = new ConcurrentDictionary<string, object>();
+        private readonly ConcurrentDictionary<string, object> Cache = new ConcurrentDictionary<string, object>();
 
         public void SaveObject(string key, object value)
         {

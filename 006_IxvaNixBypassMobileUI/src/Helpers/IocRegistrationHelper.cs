@@ -86,7 +86,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             FreshIOC.Container.Register<IAuthenticationServiceAgent, AuthenticationServiceAgent>();
             FreshIOC.Container.Register<IValidationService, ValidationService>();
             FreshIOC.Container.Register<FluentValidation.IValidator<User>, IxvaNix.Bypass.Mobile.Core.Validators.UserValidator>();
-            FreshIOC.Container.Register<IAppLifeCycleService, AppLifecycleService>().AsSingleton();
+            FreshIOC.Container.Register<IAppLifeCycleService, AppLifecycleService>();
             FreshIOC.Container.Register<IVehicleService, VehicleService>();
             FreshIOC.Container.Register<IDecisionService, DecisionService>();
             FreshIOC.Container.Register<ICoreServices, CoreServices>();
@@ -95,7 +95,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Helpers
             // flag and a query name that the container cannot supply.
             FreshIOC.Container.Register<IOfflineSyncManager<SiteSync>>(new OfflineSyncManager<SiteSync>("https://sites-api.example/", false, "SiteQuery"));
             FreshIOC.Container.Register<IOfflineSyncManager<AlertTypeSync>>(new OfflineSyncManager<AlertTypeSync>("https://alerts-api.example/", false, "AlertTypeQuery"));
-            FreshIOC.Container.Register<INighttimeModeService, NighttimeModeService>().AsSingleton();
+            FreshIOC.Container.Register<INighttimeModeService, NighttimeModeService>();
             FreshIOC.Container.Register<IPermissionsUIService, PermissionsUIService>().AsSingleton();
             FreshIOC.Container.Register<IDeviceService, DeviceService>();
             FreshIOC.Container.Register<IAlertSettingsService, AlertSettingsService>();
