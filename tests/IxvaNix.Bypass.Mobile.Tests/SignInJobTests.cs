@@ -17,10 +17,15 @@ namespace IxvaNix.Bypass.Mobile.Tests
             var data = AppHarness.NewDataFolder();
 
             var output = AppHarness.RunPhone(_backend, Setup +
-                "type UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap LoginButton\ntap ViewAgreementButton\n" +
+                "type UsernameEntry driver1\ntype PasswordEntry Passw0rd!\ntap ShowHidePasswordButton\ntap ShowHidePasswordButton\ntap LoginButton\ntap ViewAgreementButton\n" +
                 "scroll https://cdn.example/eula/mobile-app-eula.html\ntap AgreeButton\ntype VehicleSearchBar 1002\nselect IXV1002\nwait 3000\nquit\n", data);
             var restart = AppHarness.RunPhone(_backend, Setup + "tap Log Out\nquit\n", data);
 
+            // The password is hidden as it is typed; Show / Hide Password shows it and hides it again.
+            const string Masked = "entry[PasswordEntry]: \"*********\" (placeholder Password, password)";
+            Assert.Contains(Masked, TripJob.After(output, "type PasswordEntry Passw0rd!"));
+            Assert.Contains("entry[PasswordEntry]: \"Passw0rd!\" (placeholder Password)\n", TripJob.After(output, "tap ShowHidePasswordButton"));
+            Assert.Contains(Masked, TripJob.After(output, "tap ShowHidePasswordButton", 2));
             Assert.Contains("grant_type=password&username=driver1", _backend.Log);
             Assert.Contains("GET telemetry-api.example/vehicles", _backend.Log);
             Assert.Contains("POST registry-api.example/api/v1/eula", _backend.Log);
@@ -47,8 +52,10 @@ namespace IxvaNix.Bypass.Mobile.Tests
         [Fact]
         public void AnEmptyPasswordShowsTheValidationMessageAndSendsNothing()
         {
-            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry emptycheck\ntap LoginButton\nquit\n");
+            var output = AppHarness.RunPhone(_backend, Setup + "type UsernameEntry emptycheck\ntap ShowHidePasswordButton\ntap LoginButton\nquit\n");
 
+            // With no password, Show / Hide Password leaves the entry hidden.
+            Assert.Contains("entry[PasswordEntry]: \"\" (placeholder Password, password)", AppHarness.ScreenAfter(output, "tap ShowHidePasswordButton"));
             Assert.Contains("label[LoginErrorMessage]: Password is required", output);
             Assert.DoesNotContain("username=emptycheck", _backend.Log);
         }

@@ -77,4 +77,22 @@ namespace IxvaNix.Bypass.Mobile.Tests
             Assert.Equal(1, _backend.Log.Split("--> POST bypass-api.example/sessions/vehicles/IXV1003-MN").Length - 1);
         }
     }
+
+    public class TripExitPromptTests : IClassFixture<BackendProcess>
+    {
+        readonly BackendProcess _backend;
+
+        public TripExitPromptTests(BackendProcess backend) => _backend = backend;
+
+        [Fact]
+        public void AnExitPromptClosedByBackNoLongerCancelsAfterThirtySecondsSoTheVehicleInUsePopupStays()
+        {
+            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1002\nwait 3000\ntap StartTripButton\nwait 2000\nback\nback\nback\nwait 1000\n" +
+                "tap ChangeVehicleButton\nselect IXV1003\nwait 3000\ntap StartTripButton\nwait 32000\nscreen\nquit\n");
+
+            Assert.Contains("popup: VehicleSessionInUsePromptPage", TripJob.After(output, "tap StartTripButton", 2));
+            Assert.Contains("popup: VehicleSessionInUsePromptPage", AppHarness.ScreenAfter(output, "screen"));
+            Assert.DoesNotContain("No popup in PopupStack", output);
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using FreshMvvm;
@@ -70,13 +71,15 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 		private async Task OnTick(object state)
 		{
 			// Ticks count up to 30. The tick after that resets the count, stops the timer, and
-			// cancels the popup as if the user tapped Cancel.
+			// cancels the popup as if the user tapped Cancel. Once the popup is closed (a back press
+			// closes it without either button) the ticks do nothing.
+			_popupClosed = !PopupNavigation.Instance.PopupStack.Any(popup => popup.BindingContext == this);
 			if (!_popupClosed && _openTime < 30)
 			{
 				_openTime++;
 			}
 
-			else if (_openTime >= 30)
+			else if (!_popupClosed && _openTime >= 30)
 			{
 				_openTime = 0;
 				_timer.Dispose();
