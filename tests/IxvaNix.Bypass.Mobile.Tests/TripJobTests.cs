@@ -76,13 +76,6 @@ namespace IxvaNix.Bypass.Mobile.Tests
             Assert.Contains("session IXV1003-MN taken over from device other-device-token-7f3a", _backend.Log);
             Assert.Equal(1, _backend.Log.Split("--> POST bypass-api.example/sessions/vehicles/IXV1003-MN").Length - 1);
         }
-    }
-
-    public class TripExitPromptTests : IClassFixture<BackendProcess>
-    {
-        readonly BackendProcess _backend;
-
-        public TripExitPromptTests(BackendProcess backend) => _backend = backend;
 
         [Fact]
         public void AnExitPromptClosedByBackNoLongerCancelsAfterThirtySecondsSoTheVehicleInUsePopupStays()
