@@ -126,7 +126,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             // changes are not covered by it.
             lock (SaveLock)
             {
-                using (var isolatedFile = new IsolatedStorageFileStream(StorageFilename, FileMode.OpenOrCreate, FileAccess.Write, StorageFile))
+                using (var isolatedFile = new IsolatedStorageFileStream(StorageFilename, FileMode.Create, FileAccess.Write, StorageFile))
                 {
                     _keyStore.Store(isolatedFile, _protection.GetPassword());
                 }
