@@ -120,7 +120,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
 
             // Android 12 and later require the Immutable flag. OneShot lets the tap intent fire
             // only once.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             // The channel id here must be the same string used when this channel was created.
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "alertsId")
                              .SetContentIntent(pendingIntent)
@@ -155,7 +155,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "weighId")
                              .SetContentIntent(pendingIntent)
                              .SetContentTitle(title)
@@ -188,7 +188,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             Intent intent = new Intent(Application.Context, typeof(MainActivity));
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "bypassId")
                              .SetContentIntent(pendingIntent)
                              .SetContentTitle(title)
@@ -221,7 +221,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "pullinId")
                              .SetContentIntent(pendingIntent)
                              .SetContentTitle(title)
@@ -254,7 +254,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             Intent intent = new Intent(Application.Context, typeof(MainActivity));
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "followRoadSignsId")
                              .SetContentIntent(pendingIntent)
                              .SetContentTitle(title)
@@ -287,7 +287,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             Intent intent = new Intent(Application.Context, typeof(MainActivity));
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "followTransponderId")
                 .SetContentIntent(pendingIntent)
                 .SetContentTitle(title)
@@ -321,7 +321,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "genericId")
                              .SetAutoCancel(true)
                              .SetContentIntent(pendingIntent)
@@ -359,7 +359,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, requestCode, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             NotificationCompat.Builder builder = new NotificationCompat.Builder(Application.Context, "genericId")
                              .SetContentIntent(pendingIntent)
                              .SetContentTitle(title)
