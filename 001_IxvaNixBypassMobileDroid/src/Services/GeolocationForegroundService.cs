@@ -133,6 +133,15 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
         {
             Log.Verbose("GeolocationForegroundService.OnDestroy");
 
+            if (_callback != null)
+            {
+                _fusedLocationProviderClient?.RemoveLocationUpdates(_callback);
+            }
+            if (_listener != null)
+            {
+                _locationManager?.RemoveUpdates(_listener);
+            }
+
             _fusedLocationProviderClient = null;
             _callback = null;
             _manager = null;
