@@ -58,8 +58,8 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
                 return Task.FromResult(true);
             }
 
-            // The flag is set before StartService runs and is not reset if that call throws, so a
-            // failed start blocks later starts until Stop is called.
+            // The flag is set before StartService runs and is reset if that call throws, so a
+            // failed start does not block later starts.
             _isRunning = true;
             Log.ForContext("ServiceStatus", "Started")
                 .Information("Foreground Location Service Status Changed");
@@ -68,7 +68,15 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
             foregroundServiceIntent = new Intent(Android.App.Application.Context, typeof(GeolocationForegroundService));
             foregroundServiceIntent.SetAction(START_ACTION);
 
-            Android.App.Application.Context.StartService(foregroundServiceIntent);
+            try
+            {
+                Android.App.Application.Context.StartService(foregroundServiceIntent);
+            }
+            catch
+            {
+                _isRunning = false;
+                throw;
+            }
             return Task.FromResult(0);
         }
 
