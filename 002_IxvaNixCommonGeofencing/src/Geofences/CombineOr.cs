@@ -25,19 +25,21 @@ namespace IxvaNix.Common.Geofencing.Geofences
             if (fence1.IsMatch(curTripPoint))
             {
                 Fence1Trigger = true;
+                Fence2Trigger = false;
                 return true;
             }
             if (fence2.IsMatch(curTripPoint))
             {
                 Fence2Trigger = true;
+                Fence1Trigger = false;
                 return true;
             }
             return false;
         }
         protected override bool OnIsStillMatch(TripPoint curTripPoint)
         {
-            // The flags are never reset, so after fence1 has once matched, fence2 is never used
-            // for exit. With neither flag set, the result is false.
+            // Each match clears the other branch's flag, so exit is judged by the branch that
+            // last matched. With neither flag set, the result is false.
             if (Fence1Trigger)
             {
                 return fence1.IsStillMatch(curTripPoint);
