@@ -59,12 +59,12 @@ namespace IxvaNix.Common.Geofencing.Helpers
 
             var matchingNode = FindClosestMatchingNode(
                 position,
-                parent.LeftNode,
-                parent.RightNode
+                parent.LeftNode == previouslyChecked ? parent.RightNode : parent.LeftNode,
+                parent.RightNode == previouslyChecked ? parent.LeftNode : parent.RightNode
             );
 
-            // The search descends into the closer child whose corridor contains the position. If
-            // neither child matches, or the path returns to the child we came up from, it gives
+            // The search descends into the closer child whose corridor contains the position,
+            // skipping the child we came up from. If no other child matches, it gives
             // null so the caller moves up again.
             return matchingNode == null || matchingNode == previouslyChecked ? null : CheckChildren(position, matchingNode);
         }
