@@ -14,6 +14,10 @@ namespace IxvaNix.Common.Geofencing.Helpers
 		public static PolylineNode CreateNode(IEnumerable<GisLine> lines, int distanceThresholdMeters)
 		{
 			var count = lines.Count();
+			if (count == 0)
+			{
+				throw new System.ArgumentException("At least one segment is required.", nameof(lines));
+			}
 			if (count == 1)
 			{
 				return new PolylineNode(lines.First(), distanceThresholdMeters);
