@@ -87,9 +87,13 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Helpers
                 return false;
             }
             var isSuccess = await _authService.SignIn(loginSetting.Value);
-            // A failed sign-in returns false without setting the flag or showing an error, so the
-            // later steps still run.
-            if (!isSuccess) return false;
+            // A failed sign-in clears the flag and shows the login error, like a missing username.
+            if (!isSuccess)
+            {
+                _isInitialized = false;
+                NavigateToErrorPage(TelematicsIntegrationErrorType.LOGIN);
+                return false;
+            }
             return true;
         }
 
