@@ -107,7 +107,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
         {
             DateTime lastUpdatedDateTime = await _appSettingsService.GetGlobalSetting("AlertSyncTimestamp").AsDateTime() ?? await GetLastUpdatedAlertImageTime();
 
-            var diff = DateTimeOffset.UtcNow.Subtract(lastUpdatedDateTime).TotalMinutes;
+            var diff = lastUpdatedDateTime == DateTime.MinValue
+                ? double.MaxValue
+                : DateTimeOffset.UtcNow.Subtract(lastUpdatedDateTime).TotalMinutes;
 
             // Syncing more than once every 5 minutes is skipped unless forced.
             if(diff < 5 && !forceUpdate)
