@@ -30,8 +30,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             ////The UDP port number assigned to NTP is 123
             using (var socket = new Socket(remoteEP.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
             {
-                // This timeout applies to synchronous Receive. It is not documented to bound
-                // ReceiveAsync.
+                // This timeout applies to synchronous Receive; the wait for the reply below uses
+                // it too.
                 socket.ReceiveTimeout = 3000;
                 try
                 {
@@ -42,7 +42,12 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
 
                     // The reply overwrites the request buffer in place, so ntpData holds the
                     // server's answer after this.
-                    await socket.ReceiveAsync(sendArray, SocketFlags.None);
+                    var receiveTask = socket.ReceiveAsync(sendArray, SocketFlags.None);
+                    if (await Task.WhenAny(receiveTask, Task.Delay(socket.ReceiveTimeout)) != receiveTask)
+                    {
+                        throw new SocketException((int)SocketError.TimedOut);
+                    }
+                    await receiveTask;
 
                 }
                 catch (SocketException sEx)
