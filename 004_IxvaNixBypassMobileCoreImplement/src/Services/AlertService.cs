@@ -74,14 +74,14 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             }
             else
             {
-                // If both are null, _allAlerts stays null here, and a later Union with parking
-                // alerts would throw.
+                // If both are null, _allAlerts stays null here, and parking alerts alone are
+                // then used when present.
                 _allAlerts = _realTimeAlerts ?? _motionAlerts;
             }
 
             if(_parkingAlerts != null)
             {
-                _allAlerts = _allAlerts.Union(_parkingAlerts).ToArray();
+                _allAlerts = _allAlerts?.Union(_parkingAlerts).ToArray() ?? _parkingAlerts;
             }      
         }
 
