@@ -15,7 +15,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
         /// <summary>
         /// The cache is static, so every instance shares it. Keys are "username_settingName".
-        /// Writes go through _syncLock, but reads do not take it.
+        /// Writes go through _syncLock, and so do cache lookups in GetUserSetting.
         /// </summary>
         private static Dictionary<string, AppSetting> _appSettingsCache = new Dictionary<string, AppSetting>();
         private static object _syncLock = new object();
@@ -86,9 +86,12 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         public async Task<AppSetting> GetUserSetting(string settingName, string username)
         {
             var key = username + "_" + settingName;
-            if (_appSettingsCache.ContainsKey(key))
+            lock (_syncLock)
             {
-                return _appSettingsCache[key];
+                if (_appSettingsCache.ContainsKey(key))
+                {
+                    return _appSettingsCache[key];
+                }
             }
             var setting = await _appSettingsRepository.Get(username, settingName);
             // Whatever the repository returns, including null, is cached. Later calls for this key
