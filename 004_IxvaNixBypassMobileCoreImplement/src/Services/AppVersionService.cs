@@ -59,7 +59,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             int[] minReqValues = GetVersionValues(_appVersionSupport.MinimumRequired);
 
             //compare values
-            if (appVersion == null)
+            if (appValues == null)
             {
                 return AppVersionCheck.Unknown;
             }
