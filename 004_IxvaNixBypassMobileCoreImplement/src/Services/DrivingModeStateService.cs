@@ -213,6 +213,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
                     // apply any flavor of alert modifications here
                     if (newAlert.AlertTypeCategory != AppConstants.Settings.AlertTypeCategorySite)
                     {
+                        _alertTypes = _alertTypes ?? AsyncHelper.RunSync(() => _alertTypeSyncService.GetAsync(false));
                         AlertTypeSync alertType = _alertTypes
                             .Where(a => a.Category.Equals(newAlert.AlertTypeCategory))
                             .FirstOrDefault();
@@ -324,8 +325,8 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
 
         /// <summary>
         /// Work zone and directionless work zone both follow the single work-zone setting, because
-        /// GetAlertsSettings never stores a directionless entry. The work-zone key must already be
-        /// in _alertTypeSettings, or the indexer throws. Categories without a setting fall back to
+        /// GetAlertsSettings never stores a directionless entry. Until the work-zone key is in
+        /// _alertTypeSettings, they follow the feature flag alone. Categories without a setting fall back to
         /// the feature flag alone.
         /// </summary>
         private bool ShouldIncludeThisCategory(string alertTypeCategoryText)
@@ -345,7 +346,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             if (alertTypeCategoryText == AppConstants.Settings.AlertTypeCategoryWorkZone ||
                 alertTypeCategoryText == AppConstants.Settings.AlertTypeCategoryDirectionLessWorkZone)
             {
-                return _alertTypeSettings[AppConstants.Settings.AlertTypeCategoryWorkZone] && _featureEnabled;
+                return (!_alertTypeSettings.TryGetValue(AppConstants.Settings.AlertTypeCategoryWorkZone, out bool workZoneEnabled) || workZoneEnabled) && _featureEnabled;
             }
 
             if (_alertTypeSettings.ContainsKey(alertTypeCategoryText))
