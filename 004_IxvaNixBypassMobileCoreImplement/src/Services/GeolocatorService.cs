@@ -118,7 +118,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             // than 20 seconds.
             var last3s = CurrentTrip.TripPoints.OrderByDescending(x => x.Timestamp).Take(5);
             CurrentTrip.AverageSpeed = last3s.Average(t => t.Speed);
-            CurrentTrip.AverageBearing = last3s.Average(t => t.Bearing);
+            var bearingRads = last3s.Select(t => t.Bearing * Math.PI / 180.0).ToList();
+            var meanRad = Math.Atan2(bearingRads.Average(b => Math.Sin(b)), bearingRads.Average(b => Math.Cos(b)));
+            CurrentTrip.AverageBearing = (meanRad * 180.0 / Math.PI + 360.0) % 360.0;
 
             // Keeps roughly the last 20 seconds of points by receive time.
             CurrentTrip.TripPoints.RemoveAll(x => (DateTime.Now - x.Timestamp) > TimeSpan.FromSeconds(20));
