@@ -137,8 +137,22 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         /// </summary>
         public async Task ResetLocalTables()
         {
-            _sqliteConnectionService.DeleteSQLiteTable(_offlineStoreName);
-            await InitializeMobileServiceClient();
+            await DatabaseLock.WaitAsync();
+            try
+            {
+                _store?.Dispose();
+                _sqliteConnectionService.DeleteSQLiteTable(_offlineStoreName);
+                _store = new MobileServiceSQLiteStore(_offlineStoreName);
+                _store.DefineTable<T>();
+
+                await _client.SyncContext.InitializeAsync(_store);
+
+                _table = _client.GetSyncTable<T>();
+            }
+            finally
+            {
+                DatabaseLock.Release();
+            }
         }
   
         public async Task InitializeMobileServiceClient()
