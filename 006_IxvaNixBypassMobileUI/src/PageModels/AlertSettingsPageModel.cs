@@ -368,78 +368,87 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         //This will requery upon any useage of back button since it goes to another page
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
-            // The busy flag is cleared only at the end, after both fetches and the loop have
-            // completed.
+            // The busy flag is cleared at the end, after both fetches and the loop have
+            // completed or after a failure.
             SetBusyFlag(true);
 
-            base.ViewIsAppearing(sender, e);
-
-            // Cleared before the fetches, so each appearance rebuilds the list instead of
-            // appending to it.
-            AlertTypeSettings.Clear();
-            EnableAllLabel = $"Enable IxvaNix Alerts";
-
-            _alertTypes = await _alertTypeSyncService.GetAsync();
-            var alertConfig = await _alertSettingsService.Get();
-
-            CanUserDisable = alertConfig.CanUserDisable;
-            DisabledByAdmin = alertConfig.DisabledByAdmin;
-            FeatureEnabled = alertConfig.FeatureEnabled;
-            PushNotifEnabled = alertConfig.PushNotificationsEnabled;
-
-            // Seeds the cache with the fetched values so later toggles compare against what was
-            // loaded.
-            AddOrUpdateOldSettingsDictionary("FeatureEnabled", FeatureEnabled);
-            AddOrUpdateOldSettingsDictionary("EnableAlertPushNotif", PushNotifEnabled);
-
-            //Setup build warning/error message
-            ShowMsgForAdminSettings = false;
-
-            // Marks the label when the user may not disable alerts, giving "Enable IxvaNix Alerts
-            // *".
-            if (!alertConfig.CanUserDisable)
+            try
             {
-                EnableAllLabel += " *";
-            }
+                base.ViewIsAppearing(sender, e);
 
-            foreach (var das in alertConfig.DerivedAlertSettings)
-            {
-                // Toll exit and direction-less work zone categories are never listed and get no
-                // cache entry, so they cannot be toggled here.
-                if (das.Key != AppConstants.Settings.AlertTypeCategoryTollExit && das.Key != AppConstants.Settings.AlertTypeCategoryDirectionLessWorkZone)
+                // Cleared before the fetches, so each appearance rebuilds the list instead of
+                // appending to it.
+                AlertTypeSettings.Clear();
+                EnableAllLabel = $"Enable IxvaNix Alerts";
+
+                _alertTypes = await _alertTypeSyncService.GetAsync();
+                var alertConfig = await _alertSettingsService.Get();
+
+                CanUserDisable = alertConfig.CanUserDisable;
+                DisabledByAdmin = alertConfig.DisabledByAdmin;
+                FeatureEnabled = alertConfig.FeatureEnabled;
+                PushNotifEnabled = alertConfig.PushNotificationsEnabled;
+
+                // Seeds the cache with the fetched values so later toggles compare against what was
+                // loaded.
+                AddOrUpdateOldSettingsDictionary("FeatureEnabled", FeatureEnabled);
+                AddOrUpdateOldSettingsDictionary("EnableAlertPushNotif", PushNotifEnabled);
+
+                //Setup build warning/error message
+                ShowMsgForAdminSettings = false;
+
+                // Marks the label when the user may not disable alerts, giving "Enable IxvaNix Alerts
+                // *".
+                if (!alertConfig.CanUserDisable)
                 {
-                    // The first synced alert type with a matching category supplies the
-                    // description. If none matches, FirstOrDefault gives null and the key itself
-                    // is shown.
-                    var catDescripation = _alertTypes.Where(a => a.Category == das.Key).Select(a => a.CategoryDescription).FirstOrDefault();
+                    EnableAllLabel += " *";
+                }
 
-                    if (catDescripation == null)
+                foreach (var das in alertConfig.DerivedAlertSettings)
+                {
+                    // Toll exit and direction-less work zone categories are never listed and get no
+                    // cache entry, so they cannot be toggled here.
+                    if (das.Key != AppConstants.Settings.AlertTypeCategoryTollExit && das.Key != AppConstants.Settings.AlertTypeCategoryDirectionLessWorkZone)
                     {
-                        catDescripation = das.Key;
+                        // The first synced alert type with a matching category supplies the
+                        // description. If none matches, FirstOrDefault gives null and the key itself
+                        // is shown.
+                        var catDescripation = _alertTypes.Where(a => a.Category == das.Key).Select(a => a.CategoryDescription).FirstOrDefault();
+
+                        if (catDescripation == null)
+                        {
+                            catDescripation = das.Key;
+                        }
+
+                        var item = new AlertTypeSetting
+                        {
+                            Category = das.Key,
+                            CategoryDescription = catDescripation,
+                            SettingValue = das.Value.Enabled,
+                            AdminSetting = das.Value.AdminSetting
+                        };
+
+                        AlertTypeSettings.Add(item);
+
+                        // One admin-set category is enough to show the admin message. The flag is
+                        // reset to false earlier on each appearance.
+                        if(item.AdminSetting)
+                        {
+                            ShowMsgForAdminSettings = true;
+                        }
+
+                        AddOrUpdateOldSettingsDictionary(das.Key, das.Value.Enabled);
                     }
-
-                    var item = new AlertTypeSetting
-                    {
-                        Category = das.Key,
-                        CategoryDescription = catDescripation,
-                        SettingValue = das.Value.Enabled,
-                        AdminSetting = das.Value.AdminSetting
-                    };
-
-                    AlertTypeSettings.Add(item);
-
-                    // One admin-set category is enough to show the admin message. The flag is
-                    // reset to false earlier on each appearance.
-                    if(item.AdminSetting)
-                    {
-                        ShowMsgForAdminSettings = true;
-                    }
-
-                    AddOrUpdateOldSettingsDictionary(das.Key, das.Value.Enabled);
                 }
             }
-
-            SetBusyFlag(false);
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error: Could Not Load Alert Settings");
+            }
+            finally
+            {
+                SetBusyFlag(false);
+            }
         }
     }
 }
