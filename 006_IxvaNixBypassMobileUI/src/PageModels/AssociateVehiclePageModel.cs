@@ -234,10 +234,10 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 
             if (data != null)
             {
-                // The same stream instance is handed back every time the image source asks for it.
-                var stream = new MemoryStream(data);
+                // A new stream over the same data is handed back every time the image source asks for it.
                 item_Image = ImageSource.FromStream(() =>
                 {
+                    var stream = new MemoryStream(data);
                     return stream;
                 });
             }
@@ -267,9 +267,10 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             {
                 return;
             }
+            MediaFile photo = null;
             try
             {
-                File = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     Directory = "sample",
                     Name = "test.jpg",
@@ -292,8 +293,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             }
             // Covers a cancelled capture, a failed capture, and a denied permission. In each case
             // File stays as it was before the call.
-            if (File == null)
+            if (photo == null)
                 return;
+            File = photo;
 
             // Cropping is started only on Android. The preview below still reads the file at
             // File.Path.
