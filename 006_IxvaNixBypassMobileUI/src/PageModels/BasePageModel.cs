@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using FreshMvvm;
 using IxvaNix.Bypass.Mobile.Core.Interfaces.Services;
@@ -351,14 +352,17 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             base.PageWasPopped += PagePopped;
         }
 
+        private static int _signoutRunning;
+
         private void TSPSignoutRequested(App obj)
         {
-            ProceedWithSignout();
+            if (Interlocked.Exchange(ref _signoutRunning, 1) == 1)
+                return;
+            ProceedWithSignout().ContinueWith(t => Interlocked.Exchange(ref _signoutRunning, 0));
         }
 
         /// <summary>
-        /// Unsubscribing happens only in the finalizer. A page model may keep receiving messages
-        /// until it is collected.
+        /// Unsubscribing happens when the page is popped and again in the finalizer.
         /// </summary>
         ~BasePageModel()
         {
@@ -370,6 +374,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         private void PagePopped(object sender, EventArgs e)
         {
             Log.ForContext(this.GetType()).Debug("Page popped");
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
+            MessagingCenter.Unsubscribe<App>(this, "OmniVehicleAssociated");
+            MessagingCenter.Unsubscribe<App>(this, "TSP_SIGNOUT_REQUESTED");
         }
 
         /// <summary>
@@ -387,7 +394,8 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             #region Event Subscriptions
 
             base.Init(initData);
-            // The handler is added again on every Init and is never removed here.
+            // The handler is removed first so repeated Init calls add it only once.
+            Connectivity.ConnectivityChanged -= OnConnectivityChanged;
             Connectivity.ConnectivityChanged += OnConnectivityChanged;
             // Checks the current state once, because ConnectivityChanged only fires on later
             // changes.
