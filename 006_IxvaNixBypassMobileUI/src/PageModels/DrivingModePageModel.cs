@@ -167,6 +167,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
 			//Call the DRIVING_MODE_PAGE_CLOSED due to user pressing back button
 			MessagingCenter.Send(_drivingModeRouter, "DRIVING_MODE_PAGE_CLOSED");
 
+			_locationUpdateService.GpsChipNotFound -= OnGpsChipNotFound;
+			Connectivity.ConnectivityChanged -= ConnectivityLost;
+
 			MessagingCenter.Unsubscribe<IMultipleDeviceService>(this, "Messages.Notification.UsernameSessionRejected");
 			MessagingCenter.Unsubscribe<IMultipleDeviceService>(this, "Messages.Notification.VehicleSessionRejected");
 
