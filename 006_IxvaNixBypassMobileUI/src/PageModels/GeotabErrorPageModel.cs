@@ -141,7 +141,14 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         {
             // Hands off to the Geotab Drive app through its URI scheme; the app must be installed
             // for this to open.
-            await Launcher.OpenAsync(new System.Uri("geotabdrive://"));
+            try
+            {
+                await Launcher.OpenAsync(new System.Uri("geotabdrive://"));
+            }
+            catch (System.Exception)
+            {
+                // The app is not installed or cannot handle the URI; the page stays as it is.
+            }
         }      
     }
 }
