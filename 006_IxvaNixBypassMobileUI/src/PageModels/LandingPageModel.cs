@@ -34,6 +34,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         // session check cache
         private SessionStatusType _usernameStatus;
         private SessionStatusType _vehicleStatus;
+        private bool _hasAssignedVehicle;
         private readonly IAppLifeCycleService _appLifeCycleService;
         private readonly INativeInteractionService _nativeInteractionService;
         private readonly ITSPIntegrationService _tspIntegrationService;
@@ -256,9 +257,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             }
             finally
             {
-                // The button's visibility is always derived from the permission error here,
-                // whatever path was taken above.
-                IsStartTripButtonVisible = !(ShowPermissionsError);
+                // The button's visibility is always derived from the permission error and the
+                // vehicle check here, whatever path was taken above.
+                IsStartTripButtonVisible = !(ShowPermissionsError) && _hasAssignedVehicle;
                 // Raised explicitly as well, because the setter does not notify when the value is
                 // unchanged.
                 RaisePropertyChanged(nameof(IsStartTripButtonVisible));
@@ -487,6 +488,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         private async Task CheckForVehicle()
         {
             var assignedVehicle = await _vehicleService.GetAssigned();
+            _hasAssignedVehicle = assignedVehicle != null;
 
             if (assignedVehicle == null)
             {
