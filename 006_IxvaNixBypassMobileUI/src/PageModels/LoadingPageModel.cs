@@ -231,7 +231,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                 // signed out.
                 if ((int)(difference).Days >= 29)
                 {
-                    SignOut(_authenticationService).Wait();
+                    await SignOut(_authenticationService);
                     signedIn = false;
                 }
             }
