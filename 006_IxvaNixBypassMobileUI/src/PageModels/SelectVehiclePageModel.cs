@@ -205,9 +205,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                 {
                     ListOfVehicles = new ObservableCollection<Vehicle>(vehicles);
                 }
-                // If ListOfVehicles is still null here because Init got no data, this line throws
-                // a NullReferenceException.
-                NumberOfitem = ListOfVehicles.Count > 0;
+                // If ListOfVehicles is still null here because Init got no data, no vehicle is
+                // counted.
+                NumberOfitem = ListOfVehicles != null && ListOfVehicles.Count > 0;
 
             }
         }
