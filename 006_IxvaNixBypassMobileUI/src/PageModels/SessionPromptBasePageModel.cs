@@ -16,6 +16,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         #region Variables
         private event EventHandler<PromptSelectionEventArguments> _userSelectionMade;
         private TaskCompletionSource<PromptSelection> _tcs;
+        private bool _selectionMade;
         #endregion
 
         #region Properties
@@ -66,6 +67,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         public override void Init(object initData)
         {
             base.Init(initData);
+            _selectionMade = false;
             if (initData is EventHandler<PromptSelectionEventArguments>)
             {
                 _userSelectionMade = (EventHandler<PromptSelectionEventArguments>)initData;
@@ -79,6 +81,12 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         /// </summary>
         private async Task OnUserSelection(PromptSelection selection)
         {
+            if (_selectionMade)
+            {
+                return;
+            }
+            _selectionMade = true;
+
             // The popup is popped before the result is delivered, so whoever resumes on the result
             // no longer has the prompt on screen.
             await CoreMethods.PopPopupPageModel(true);
