@@ -484,9 +484,13 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             // returned task is not awaited, so the command returns before the user answers.
             MailLogsCommand = new Command(()=>{
                 Device.InvokeOnMainThreadAsync(async () => {
-                    // DisplayPromptAsync gives null when the user cancels, and the logs are still
-                    // sent with that null note. Cancel does not abort the send.
+                    // DisplayPromptAsync gives null when the user cancels, and then nothing is
+                    // sent.
                     var notes = await Application.Current.MainPage.DisplayPromptAsync("Sending Logs To IxvaNix", "Please enter any notes about the logs you are sending", "Send", "Cancel", "Optional");
+                    if (notes == null)
+                    {
+                        return;
+                    }
                     
                     LoggingHelper.SendLogsToAppCenter(notes);
                     await Application.Current.MainPage.DisplayAlert("Logs Sent", "Logs have been sent to IxvaNix", "OK");
