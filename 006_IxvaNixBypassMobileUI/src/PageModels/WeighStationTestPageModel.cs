@@ -210,6 +210,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         /// </summary>
         public void SetCurrentWeighStationStatus(WeighStationStatus status)
         {
+            CurrentReason = null;
             switch (status)
             {
                 case WeighStationStatus.Approaching:
@@ -288,11 +289,9 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             // when those are already updated.
             CurrentWeighStationStatus = status;
             ApplicationUser user = null;
-            // The lookup runs without being awaited, so user may still be null when the save task
-            // below reads it, and the settings are then saved with a null user name.
-            _= Task.Run(async () => user = await this._coreServices.AuthenticationService.GetCurrentUser());
-            // This blocks the calling thread for two seconds before the notifications are created.
-            System.Threading.Thread.Sleep(2000);
+            // The lookup runs in the background, and the save task below awaits it before reading
+            // user.
+            var userLookup = Task.Run(async () => user = await this._coreServices.AuthenticationService.GetCurrentUser());
             // All five notification kinds are raised on every call, whatever the chosen status, so
             // each one can be checked from this screen.
             this._localNotificationManager.CreateApproachingWeighStationNotification("Approaching Weigh Station", "Weigh station ahead");
@@ -304,6 +303,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             // written. The values are read when each save runs, not when the call began.
             _ = Task.Run(async () =>
             {
+                await userLookup;
                 // The date is written with the current culture's format, so reading it back
                 // depends on the same culture.
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastDecisionDate", DateTime.Now.ToString(CultureInfo.CurrentCulture), user?.Username);
@@ -312,8 +312,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastWeighStationStatus", ((int)CurrentWeighStationStatus).ToString(), user?.Username);
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastDecisionDescription", CurrentDescription, user?.Username);
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastDecisionInstruction", CurrentInstruction, user?.Username);
-                // CurrentReason is only ever set for NoDecision and is never cleared, so after one
-                // NoDecision the later saves still store "NO DECISION".
+                // CurrentReason is only set for NoDecision and is cleared for every other status.
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastDecisionReason", CurrentReason, user?.Username);
                 await this._coreServices.AppSettingsService.SaveUserSetting("LastSiteName", SiteName, user?.Username);
             });
