@@ -35,8 +35,8 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             {
                 Command = new Command(() =>
                 {
-                    // This path leaves _popupDisplayed unchanged, so a later back press behaves as
-                    // if no popup were shown.
+                    // Mark the popup as shown so a later back press confirms the exit.
+                    _popupDisplayed = true;
                     PopupNavigation.Instance.PushAsync(new ExitDrivingModeModal(), true);
                 })
             });
