@@ -13,16 +13,14 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
         public override bool UseSafeArea => true;
 
         /// <summary>
-        /// Subscribes to the static display-change event so the button stack follows every rotation
-        /// while the page exists.
+        /// Sets the initial button layout; the page follows rotations to the static display-change
+        /// event while it is shown.
         /// </summary>
         public LandingPage()
         {
             this.InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, true);
             this.IosMoreOptionsCommand = new Command(DisplayMoreOptions);
-
-            DeviceDisplay.MainDisplayInfoChanged += OnOrientationChanged;
 
             // initial layout
             SetButtonLayoutOrientation();
@@ -47,9 +45,18 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             DeviceDisplay.MainDisplayInfoChanged -= OnOrientationChanged;
         }
 
+        protected override void OnDisappearing()
+        {
+            DeviceDisplay.MainDisplayInfoChanged -= OnOrientationChanged;
+            base.OnDisappearing();
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            DeviceDisplay.MainDisplayInfoChanged -= OnOrientationChanged;
+            DeviceDisplay.MainDisplayInfoChanged += OnOrientationChanged;
+            SetButtonLayoutOrientation();
             try
             {
                 // The cast throws if BindingContext is not a BasePageModel; the catch below logs
