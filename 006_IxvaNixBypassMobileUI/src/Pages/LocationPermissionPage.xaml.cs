@@ -54,7 +54,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
         private async void OnForegrounded()
         {
             var isGranted = await _permissionsUIService.IsPermissionGranted(PPPermissions.Location);
-            if (isGranted)
+            if (isGranted && !_tcs.Task.IsCompleted)
             {
                 await SetResultAndClose(true);
             }
@@ -93,11 +93,10 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
             }
             catch (Exception ex)
             {
-                // Callers awaiting GetResult observe the failure, and rethrowing also surfaces it
-                // from the async void handler.
+                // Callers awaiting GetResult observe the failure, and the popup is then closed.
                 _tcs.TrySetException(ex);
                 Log.Error(ex, "Error requesting location permission");
-                throw;
+                await SetResultAndClose(false);
             }
             finally
             {
