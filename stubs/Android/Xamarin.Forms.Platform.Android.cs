@@ -78,7 +78,7 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => Show(new Dialog("action sheet", args.Title, null,
                 (args.Buttons ?? new string[0]).Concat(new[] { args.Destruction, args.Cancel }), args.SetResult, () => args.SetResult(args.Cancel))));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => Show(new Dialog("prompt", args.Title, args.Message,
-                new[] { args.Accept, args.Cancel }, args.SetResult, () => args.SetResult(null))));
+                new[] { args.Accept, args.Cancel }, text => args.SetResult(text == args.Cancel ? null : text == args.Accept ? "" : text), () => args.SetResult(null))));
 
             MainLoop.AfterWork -= ShowVisiblePages;
             MainLoop.AfterWork += ShowVisiblePages;
