@@ -69,6 +69,16 @@ namespace IxvaNix.Bypass.Mobile.Tests
         }
 
         [Fact]
+        public void LiveAlertsAreAskedForTheHeadingDrivenWhenTheBearingsStraddleNorth()
+        {
+            // A backend of its own, as a drive keeps driver1 and its vehicle held.
+            using var backend = new BackendProcess();
+            AppHarness.RunPhone(backend, TripJob.ToLanding + ToDrivingMode + "gps 41.800 -93.57 100 2\ngps 41.804 -93.57 100 358\nwait 2000\nquit\n");
+
+            Assert.Contains("getdynamicalerts?latitude=41.804&longitude=-93.57&heading=359&", backend.Log);
+        }
+
+        [Fact]
         public void AWorkZoneSwitchTurnedOffShowsNoWorkZoneAlertNorItsNotification()
         {
             using var backend = BackendWithUserAndAdminSettings();

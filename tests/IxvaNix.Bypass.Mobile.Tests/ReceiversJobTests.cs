@@ -68,6 +68,17 @@ namespace IxvaNix.Bypass.Mobile.Tests
         }
 
         [Fact]
+        public void OmnitracsCallbackAfterLogOutShowsTheSignInErrorInsteadOfIntegrating()
+        {
+            var output = AppHarness.RunPhone(_backend, TripJob.ToLanding + "select IXV1002\nwait 3000\ntap Log Out\nwait 1000\n"
+                + "broadcast com.omnitracs.mobile.sample.receiver.XrsCallbackReceived\nwait 2000\nquit\n");
+
+            var callback = AppHarness.ScreenAfter(output, "wait 2000");
+            Assert.Contains("== TelematicsIntegrationErrorPage", callback);
+            Assert.Contains("label[AuthFailedErrorText]", callback);
+        }
+
+        [Fact]
         public void OmnitracsCallbackIntegratesTheNamedVehicleForTheSignedInDriver()
         {
             var seed = Path.Combine(AppHarness.NewDataFolder(), "seed.json");

@@ -94,7 +94,8 @@ namespace IxvaNix.Bypass.Mobile.Tests
         {
             var data = AppHarness.NewDataFolder();
             var output = AppHarness.RunPhone(_backend, DiagnosticsFromLogin +
-                "select Debug\ntap RefreshSiteListButton\nwait 1000\ntap ShareLogsButton\nquit\n", data);
+                "select Debug\ntap RefreshSiteListButton\nwait 1000\ntap ShareLogsButton\n" +
+                "tap MailLogsButton\nanswer Cancel\nwait 1000\ntap MailLogsButton\nanswer Send\nquit\n", data);
 
             Assert.Contains("label[CurrentLogLevel]: Log Level: Information", Screen(output, "tap ShowDiagnosticsLabel"));
             Assert.Contains("label[CurrentLogLevel]: Log Level: Debug", Screen(output, "select Debug"));
@@ -105,6 +106,10 @@ namespace IxvaNix.Bypass.Mobile.Tests
             Assert.True(changed > 0, log);
             Assert.DoesNotContain("\tDBG\t", log.Substring(0, changed));
             Assert.Matches(@"\tDBG\t.*tables/SiteSync", log.Substring(changed));
+
+            // Cancel on the notes prompt sends nothing; Send sends the logs.
+            Assert.DoesNotContain("Logs Sent", Screen(output, "answer Cancel") + Screen(output, "tap MailLogsButton"));
+            Assert.Contains("[alert] Logs Sent", Screen(output, "answer Send"));
 
             var restarted = AppHarness.RunPhone(_backend, DiagnosticsFromLogin + "quit\n", data);
             Assert.Contains("label[CurrentLogLevel]: Log Level: Debug", restarted);
