@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IxvaNix.Bypass.Mobile.Tests
 {
-    /// <summary>Issue 15: road alerts in driving mode, and the Alert settings page.</summary>
+    /// <summary>Road alerts in driving mode, and the Alert settings page.</summary>
     public class AlertsJobTests : IClassFixture<BackendProcess>
     {
         const string ToDrivingMode = "select IXV1002\nwait 3000\ntap StartTripButton\nwait 2000\n";

@@ -7,7 +7,7 @@ using Xunit;
 namespace IxvaNix.Bypass.Mobile.Tests
 {
     /// <summary>
-    /// Issue 19, background work, each through the services the app registers and starts. A
+    /// Background work, each through the services the app registers and starts. A
     /// timer's callback is run with the phone's "timer" command instead of waiting its period.
     /// </summary>
     public static class Background

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxvaNix.Bypass.Mobile.Tests
 {
-    /// <summary>Issue 11: the first run - loading, the version check, permissions, the sign-in screen, sleep and resume.</summary>
+    /// <summary>The first run - loading, the version check, permissions, the sign-in screen, sleep and resume.</summary>
     public class FirstRunJobTests : IClassFixture<BackendProcess>
     {
         readonly BackendProcess _backend;

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace IxvaNix.Bypass.Mobile.Tests
 {
-    /// <summary>Issue 12: sign in, choose the vehicle, accept the EULA, reach Landing; signed in at the next start; sign out.</summary>
+    /// <summary>Sign in, choose the vehicle, accept the EULA, reach Landing; signed in at the next start; sign out.</summary>
     public class SignInJobTests : IClassFixture<BackendProcess>
     {
         readonly BackendProcess _backend;

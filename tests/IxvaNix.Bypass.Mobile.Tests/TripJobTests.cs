@@ -2,7 +2,7 @@ using Xunit;
 
 namespace IxvaNix.Bypass.Mobile.Tests
 {
-    /// <summary>Issue 13: from Landing, Start Trip into driving mode and back out; the vehicle-in-use prompt.</summary>
+    /// <summary>From Landing, Start Trip into driving mode and back out; the vehicle-in-use prompt.</summary>
     static class TripJob
     {
         public const string ToLanding =

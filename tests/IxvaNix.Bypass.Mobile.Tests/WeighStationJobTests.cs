@@ -6,7 +6,7 @@ using Xunit;
 namespace IxvaNix.Bypass.Mobile.Tests
 {
     /// <summary>
-    /// Issue 14: in driving mode, northbound on I-35 past a seed site: the weigh-station screen with the backend's decision
+    /// In driving mode, northbound on I-35 past a seed site: the weigh-station screen with the backend's decision
     /// and its notification, the events posted, and back to driving mode after the site exit.
     /// </summary>
     static class WeighStationJob
