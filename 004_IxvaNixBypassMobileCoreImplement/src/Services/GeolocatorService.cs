@@ -116,9 +116,9 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             CurrentTrip.TripPoints.Add(cur);
             // Averages the five newest points by receive time; before pruning these can be older
             // than 20 seconds.
-            var last3s = CurrentTrip.TripPoints.OrderByDescending(x => x.Timestamp).Take(5);
-            CurrentTrip.AverageSpeed = last3s.Average(t => t.Speed);
-            var bearingRads = last3s.Select(t => t.Bearing * Math.PI / 180.0).ToList();
+            var newestPoints = CurrentTrip.TripPoints.OrderByDescending(x => x.Timestamp).Take(5);
+            CurrentTrip.AverageSpeed = newestPoints.Average(t => t.Speed);
+            var bearingRads = newestPoints.Select(t => t.Bearing * Math.PI / 180.0).ToList();
             var meanRad = Math.Atan2(bearingRads.Average(b => Math.Sin(b)), bearingRads.Average(b => Math.Cos(b)));
             CurrentTrip.AverageBearing = (meanRad * 180.0 / Math.PI + 360.0) % 360.0;
 
