@@ -20,9 +20,9 @@ namespace IxvaNix.Common.Geofencing
 		ConcurrentDictionary<string, bool> _activeGeofences = new ConcurrentDictionary<string, bool>();
 		/// <summary>
 		/// Fences within 65 km of the last registration check point; only these are tested for
-		/// entry. The name does not match the 65 km cutoff that fills it.
+		/// entry.
 		/// </summary>
-		ConcurrentDictionary<string, bool> _lessThanFifteen = new ConcurrentDictionary<string, bool>();
+		ConcurrentDictionary<string, bool> _nearbyGeofences = new ConcurrentDictionary<string, bool>();
 		ConcurrentQueue<string> _newRegistrations = new ConcurrentQueue<string>();
 		const int TripPointsTtlSeconds = 30;
 		/// <summary>
@@ -127,7 +127,7 @@ namespace IxvaNix.Common.Geofencing
 			if (ConcurrencyHelper.SafeRemoveConcurrentDictionary(_registeredGeofences, id) != null)
 			{
 				ConcurrencyHelper.SafeRemoveConcurrentDictionary(_activeGeofences, id);
-				ConcurrencyHelper.SafeRemoveConcurrentDictionary(_lessThanFifteen, id);
+				ConcurrencyHelper.SafeRemoveConcurrentDictionary(_nearbyGeofences, id);
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace IxvaNix.Common.Geofencing
 		{
 			_registeredGeofences.Clear();
 			_activeGeofences.Clear();
-			_lessThanFifteen.Clear();
+			_nearbyGeofences.Clear();
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace IxvaNix.Common.Geofencing
 		{
 			// Only nearby, not-yet-active fences are candidates. TryAdd makes sure a fence that is
 			// already active cannot fire enter twice.
-			foreach (var key in _lessThanFifteen.Keys.ToArray())
+			foreach (var key in _nearbyGeofences.Keys.ToArray())
 			{
 				if (_registeredGeofences.TryGetValue(key, out var value) &&
 					value.GeolocationTrigger.IsMatch(curTripPoint) &&
@@ -224,7 +224,7 @@ namespace IxvaNix.Common.Geofencing
 				{
 					// An entered fence leaves the nearby set so it is not re-tested for entry
 					// until it exits.
-					ConcurrencyHelper.SafeRemoveConcurrentDictionary(_lessThanFifteen, key);
+					ConcurrencyHelper.SafeRemoveConcurrentDictionary(_nearbyGeofences, key);
 					value.TriggerIsMatch(this, curTripPoint);
 				}
 			}
@@ -249,7 +249,7 @@ namespace IxvaNix.Common.Geofencing
 					}
 					else
 					{
-						_lessThanFifteen.AddOrUpdate(key, true, (k, v) => true);
+						_nearbyGeofences.AddOrUpdate(key, true, (k, v) => true);
 					}
 					// The exit callback runs after state is updated, so a callback that
 					// re-registers or unregisters sees consistent sets.
@@ -277,7 +277,7 @@ namespace IxvaNix.Common.Geofencing
 			}
 			// The nearby set is replaced wholesale, so fences farther than 65 km drop out until a
 			// later rebuild.
-			_lessThanFifteen = new ConcurrentDictionary<string, bool>(temp);
+			_nearbyGeofences = new ConcurrentDictionary<string, bool>(temp);
 			_isUpdatingRegistrations = false;
 		}
 
@@ -287,7 +287,7 @@ namespace IxvaNix.Common.Geofencing
             {
                 if (IsWithin65Km(current, value))
                 {
-                    _lessThanFifteen.AddOrUpdate(id, true, (k, v) => true);
+                    _nearbyGeofences.AddOrUpdate(id, true, (k, v) => true);
                 }
             }
 		}
