@@ -2,7 +2,7 @@ using Android.App;
 using Android.Content;
 using IxvaNix.Bypass.Mobile.Core.Implementation.Helpers;
 
-namespace IxvaNix.Bypass.Mobile.Droid.BroadcastRecievers
+namespace IxvaNix.Bypass.Mobile.Droid.BroadcastReceivers
 {
     [BroadcastReceiver(Enabled = true, Exported = true)]
     [IntentFilter(new[] { "com.omnitracs.mobile.sample.receiver.XrsCallbackReceived" })]
