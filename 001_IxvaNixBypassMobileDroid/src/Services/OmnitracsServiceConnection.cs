@@ -134,8 +134,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
                 if (vin.Length > 17)
                 {
 
-                    var start = vin?.Substring(vin.Length - 17);
-                    return start;
+                    return vin?.Substring(vin.Length - 17);
                 }
                 return vin;
             }

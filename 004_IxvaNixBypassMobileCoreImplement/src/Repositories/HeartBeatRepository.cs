@@ -24,9 +24,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             {
                 string url = $"https://events-api.example/events/heartbeat";
                 var response = await PostHttpRequest(url, heartBeat);
-                var decisionResult = JsonConvert.DeserializeObject<HeartBeat>(await response.Content.ReadAsStringAsync());
-
-                return decisionResult;
+                return JsonConvert.DeserializeObject<HeartBeat>(await response.Content.ReadAsStringAsync());
             }
             catch (Exception ex)
             {

@@ -39,8 +39,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             var responseContent = await httpResponse.Content.ReadAsStringAsync();
             // An empty body also deserializes to null, while malformed JSON throws rather than
             // returning null.
-            var json = JsonConvert.DeserializeObject<Vehicle>(responseContent);
-            return json;
+            return JsonConvert.DeserializeObject<Vehicle>(responseContent);
         }
     }
 }

@@ -142,7 +142,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
         {
             try
             {
-                var user = await AuthenticationService.GetCurrentUser() as ApplicationUser;
+                var user = await AuthenticationService.GetCurrentUser();
                 var path = $"https://telemetry-api.example/api/v1/telemetry/heartbeat/{user.ExternalProvider}/{user.MemberId}";
                 Log.Debug("Sending Hearbeat to telemetry api at " + path + " at " + DateTime.UtcNow);
                 var response = await PostHttpRequest(path, null);

@@ -56,9 +56,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Services
         {
             // A null config falls back to the default permission list instead of checking nothing.
             var permissions = config?.RequiredPermissions ?? TelematicProviderConfigurationHelpers.DefaultPermissions;
-            var results = await IsAllPermissionGranted((IEnumerable<PPPermissions>)permissions);
-
-            return results;
+            return await IsAllPermissionGranted(permissions);
         }
 
         public async Task<bool> IsAllPermissionGranted(IEnumerable<PPPermissions> permissionCollection)
