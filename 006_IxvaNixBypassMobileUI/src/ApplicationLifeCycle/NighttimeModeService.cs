@@ -21,7 +21,7 @@ namespace IxvaNix.Bypass.Mobile.UI.ApplicationLifeCycle
 
         private const int _calculationFrequencyMinutes = 10;
 
-        private readonly TimeSpan _calculationFrequency = TimeSpan.FromMinutes(10);
+        private readonly TimeSpan _calculationFrequency = TimeSpan.FromMinutes(_calculationFrequencyMinutes);
 
         private IAppSettingsService _settingsService;
         private IPermissionsUIService _permissionsUIService;
