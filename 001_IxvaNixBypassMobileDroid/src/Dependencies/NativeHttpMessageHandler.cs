@@ -73,8 +73,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
             {
                 response = AsyncHelper.RunSync(async () =>
                 {
-                    var response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-                    return response;
+                    return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 });
 
                 // StopTracking runs only when the send succeeds. If the send throws, the exception

@@ -16,9 +16,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
         public SQLiteAsyncConnection GetAsyncConnection()
         {
             var path = GetDatabasePath();
-            var connection = new SQLiteAsyncConnection(path, true);
-
-            return connection;
+            return new SQLiteAsyncConnection(path, true);
         }
 
         /// <summary>
@@ -27,8 +25,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
         public static string GetDatabasePath()
         {
             var docsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var path = Path.Combine(docsPath, DATABASE_FILENAME);
-            return path;
+            return Path.Combine(docsPath, DATABASE_FILENAME);
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Services
             }
             else
             {
-                var localNotificationManager = new LocalNotificationManager();
-                return localNotificationManager;
+                return new LocalNotificationManager();
             }
         }
     }

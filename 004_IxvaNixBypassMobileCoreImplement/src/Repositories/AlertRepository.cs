@@ -45,9 +45,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             {
                 var response = await SendHttpRequest("https://alerts-read.example/" + uri, true);
                 var data = await response.Content.ReadAsStringAsync();
-                var alerts = JsonConvert.DeserializeObject<Alert[]>(data);
-                
-                return alerts;
+                return JsonConvert.DeserializeObject<Alert[]>(data);
             }
             catch (Exception ex)
             {
@@ -69,9 +67,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
                     Log.Warning("Unauthorized ERROR while getting Inrix Alerts");
                 }
                 var data = await response.Content.ReadAsStringAsync();
-                var alerts = JsonConvert.DeserializeObject<Alert[]>(data);
-                
-                return alerts;
+                return JsonConvert.DeserializeObject<Alert[]>(data);
             }
             catch (Exception ex)
             {
@@ -88,9 +84,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             {
                 var response = await SendHttpRequest("https://alerts-read.example/" + uri, true);
                 var data = await response.Content.ReadAsStringAsync();
-                var alerts = JsonConvert.DeserializeObject<Alert[]>(data);
-                
-                return alerts;
+                return JsonConvert.DeserializeObject<Alert[]>(data);
             }
             catch (Exception ex)
             {

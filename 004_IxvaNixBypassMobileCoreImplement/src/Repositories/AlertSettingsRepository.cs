@@ -30,9 +30,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
             {
                 var response = await SendHttpRequest(uri, true);
                 var data = await response.Content.ReadAsStringAsync();
-                var alertSettings = JsonConvert.DeserializeObject<AlertSetting>(data);
-
-                return alertSettings;
+                return JsonConvert.DeserializeObject<AlertSetting>(data);
             }
             catch (Exception ex)
             {

@@ -37,9 +37,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
                 // defaults.
                 var jsonContent = await response.Content.ReadAsStringAsync();
 
-                var result = JsonConvert.DeserializeObject<CodeValidationResponse>(jsonContent);
-
-                return result;
+                return JsonConvert.DeserializeObject<CodeValidationResponse>(jsonContent);
             }
             catch (Exception ex)
             {

@@ -31,8 +31,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
                 string url = $"https://events-api.example/events/geolocation";
                 var response = await PostHttpRequest(url, geolocationVehicle, cancellationToken);
                 var result = await CheckResponseAndGetResult(response);
-                var decisionResult = JsonConvert.DeserializeObject<GeolocationVehicle>(result);
-                return decisionResult;
+                return JsonConvert.DeserializeObject<GeolocationVehicle>(result);
             }
             catch (Exception ex)
             {
@@ -51,9 +50,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
                 var response = await SendHttpRequest(url);
                 var result = await CheckResponseAndGetResult(response);
 
-                var decisionResult = JsonConvert.DeserializeObject<Decision>(result);
-
-                return decisionResult;
+                return JsonConvert.DeserializeObject<Decision>(result);
             }
             catch (Exception ex)
             {
@@ -70,9 +67,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Repositories
                 var response = await SendHttpRequest(url);
                 var result = await CheckResponseAndGetResult(response);
 
-                var decisionResult = JsonConvert.DeserializeObject<Decision>(result);
-
-                return decisionResult;
+                return JsonConvert.DeserializeObject<Decision>(result);
             }
             catch (Exception ex)
             {

@@ -156,8 +156,7 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             using (var sha = SHA256.Create())
             {
                 var inputString = deviceId + tspId + vin + resp.CreatedAt + resp.Code;
-                var res = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(inputString)));
-                return res;
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(inputString)));
             }
         }
     }

@@ -237,8 +237,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
                 // A new stream over the same data is handed back every time the image source asks for it.
                 item_Image = ImageSource.FromStream(() =>
                 {
-                    var stream = new MemoryStream(data);
-                    return stream;
+                    return new MemoryStream(data);
                 });
             }
 
@@ -307,8 +306,7 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
             // The lambda opens a new stream from the file each time it runs.
             item_Image = ImageSource.FromStream(() =>
             {
-                var stream = File.GetStream();
-                return stream;
+                return File.GetStream();
             });
         }
         #endregion
