@@ -64,11 +64,10 @@ namespace IxvaNix.Bypass.Mobile.UI.Routing
                 return Application.Current.MainPage == App.LoginNavigationContainer;
             }
 
-            // Matches GeotabErrorPageModel.TITLE; a link arriving while the error screen is root
-            // retries through the loading page.
-            bool isLoggedInToGeotabBeingAssigned()
+            // A link arriving while the error screen is root retries through the loading page.
+            bool isGeotabErrorPageRoot()
             {
-                return (Application.Current.MainPage as FreshNavigationContainer)?.RootPage?.Title == "Geotab Error";
+                return (Application.Current.MainPage as FreshNavigationContainer)?.RootPage?.Title == GeotabErrorPageModel.TITLE;
             }
 
             // With the feature off, app links leave navigation untouched.
@@ -77,7 +76,7 @@ namespace IxvaNix.Bypass.Mobile.UI.Routing
                 return;
             }
 
-            if (noneRootPage() || isLoggedInToGeotabBeingAssigned())
+            if (noneRootPage() || isGeotabErrorPageRoot())
             {
                 Page page = FreshPageModelResolver.ResolvePageModel<LoadingPageModel>();
                 ChangeRootNavigation(page, "LoadingNavigation");
