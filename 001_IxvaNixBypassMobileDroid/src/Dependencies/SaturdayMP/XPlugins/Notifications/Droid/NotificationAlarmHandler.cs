@@ -12,8 +12,8 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies.SaturdayMP.XPlugins.Notificat
             var message = intent.GetStringExtra("message");
             var title = intent.GetStringExtra("title");
 
-            var intent2 = new Intent();
-            var pendingIntent = PendingIntent.GetActivity(context, 0, intent2, PendingIntentFlags.Immutable);
+            var fullScreenIntent = new Intent();
+            var pendingIntent = PendingIntent.GetActivity(context, 0, fullScreenIntent, PendingIntentFlags.Immutable);
 
             string channelId = "";
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
@@ -21,7 +21,7 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies.SaturdayMP.XPlugins.Notificat
                 channelId = GetNotificationChannelId();
             }
 
-            var test = new NotificationCompat.Builder(Application.Context, channelId)
+            var builder = new NotificationCompat.Builder(Application.Context, channelId)
                 .SetDefaults((int)NotificationDefaults.All)
                 .SetContentTitle(title)
                 .SetContentText(message)
@@ -43,9 +43,9 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies.SaturdayMP.XPlugins.Notificat
                 PendingIntent.GetActivity(Application.Context, 0, appIntent,
                     PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
 
-            test.SetContentIntent(resultPendingIntent);
+            builder.SetContentIntent(resultPendingIntent);
 
-            var notification = test.Build();
+            var notification = builder.Build();
             var notificationManager = NotificationManagerCompat.From(Application.Context);
             notificationManager.Notify(0, notification);
         }
