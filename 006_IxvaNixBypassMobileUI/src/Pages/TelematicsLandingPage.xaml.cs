@@ -47,33 +47,33 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
         {
             if (Device.RuntimePlatform == Device.Android)
             {
-                var menuItem2 = new ToolbarItem
+                var uploadVehicle = new ToolbarItem
                 {
                     Order = ToolbarItemOrder.Secondary,
                     Command = vm.UploadVehicleCommand,
                     Text = "Upload Image"
                 };
-                var menuItem3 = new ToolbarItem
+                var lastDecision = new ToolbarItem
                 {
                     Order = ToolbarItemOrder.Secondary,
                     Command = vm.LastDecisionCommand,
                     Text = "Last Decision"
                 };
 
-                var menuItem5 = new ToolbarItem
+                var showAbout = new ToolbarItem
                 {
                     Order = ToolbarItemOrder.Secondary,
                     Command = vm.ShowAboutCommand,
                     Text = "System Info"
                 };
 
-                var menuItem6 = new ToolbarItem
+                var showSettings = new ToolbarItem
                 {
                     Order = ToolbarItemOrder.Secondary,
                     Command = vm.ShowSettingsCommand,
                     Text = "Settings"
                 };
-                var menuItem7 = new ToolbarItem
+                var showAlertSettings = new ToolbarItem
                 {
                     Order = ToolbarItemOrder.Secondary,
                     Command = vm.ShowAlertSettingsCommand,
@@ -81,10 +81,10 @@ namespace IxvaNix.Bypass.Mobile.UI.Pages
                 };
 
                 // The order of these Add calls is the order shown in the overflow menu.
-                ToolbarItems.Add(menuItem3);
-                ToolbarItems.Add(menuItem5);
-                ToolbarItems.Add(menuItem6);
-                ToolbarItems.Add(menuItem7);
+                ToolbarItems.Add(lastDecision);
+                ToolbarItems.Add(showAbout);
+                ToolbarItems.Add(showSettings);
+                ToolbarItems.Add(showAlertSettings);
             }
             else
             {
