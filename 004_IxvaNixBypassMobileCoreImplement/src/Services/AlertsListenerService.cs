@@ -310,11 +310,11 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
             if (alert.DetectionAlgorithm == "Polyline")
             {
                 //Add geofence to the points in the polyline
-                var polylinapoints = PolyLineConverter.Decode(alert.EncodedPolyline).Select(x => new GisPosition(x.Latitude, x.Longitude)).ToArray();
+                var polylinePoints = PolyLineConverter.Decode(alert.EncodedPolyline).Select(x => new GisPosition(x.Latitude, x.Longitude)).ToArray();
 
                 // Polyline alerts get their detailed inner geofence only once the vehicle is
                 // inside the outer circle, so the polyline is decoded only when needed.
-                var innergeofence = new Polyline(alert.Latitude, alert.Longitude, 50, polylinapoints)
+                var innergeofence = new Polyline(alert.Latitude, alert.Longitude, 50, polylinePoints)
                     .AddTimeBasedConsecutiveMatchFilter(TimeSpan.FromSeconds(10))
                     .AddTimeDelayFilter(TimeSpan.FromSeconds(2));
 

@@ -336,12 +336,12 @@ namespace IxvaNix.Bypass.Mobile.UI.PageModels
         /// Saves the default only when the setting or its value is absent. An existing "False" is
         /// kept.
         /// </summary>
-        private async Task AssignWhenNull(string settingname, bool trueorfalse)
+        private async Task AssignWhenNull(string settingname, bool defaultValue)
         {
             var settings = await _appSettingsService.GetGlobalSetting(settingname);
             if (settings?.Value == null)
             {
-                await _appSettingsService.SaveGlobalSetting(settingname, trueorfalse.ToString());
+                await _appSettingsService.SaveGlobalSetting(settingname, defaultValue.ToString());
             }
         }
 
