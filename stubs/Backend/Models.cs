@@ -1,5 +1,5 @@
 // Stands in for the vendor backend: the seed data it serves and the JSON shapes it answers with.
-// Each DTO mirrors an app model in 003_IxvaNixBypassMobileCore/src/Models (named in its comment);
+// Each DTO mirrors an app model in IxvaNix.Bypass.Mobile.Core/src/Models (named in its comment);
 // property names are the ones the app's Newtonsoft settings expect, enums go out as numbers.
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Text.Json.Serialization;
 
 namespace Backend
 {
-    // Enum numbers as in 003 Models/Enums.cs and Models/Enums/TelematicsProvider.cs.
+    // Enum numbers as in Core Models/Enums.cs and Models/Enums/TelematicsProvider.cs.
     public enum DeviceType { Transponder = 0, MobileOnly = 1, Unknown = 2 }
     public enum Priority { None = 0, Low = 100, Medium = 200, High = 300, Critical = 400, Site = 100000 }
     public enum AlertClassification { Unspecified = 0, Motion = 1, RealTimeIncident = 2 }

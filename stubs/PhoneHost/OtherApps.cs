@@ -3,7 +3,7 @@
 // com.xata.ignition (its IPC communicator service answers register / connect / truck name / HOS
 // status, and it broadcasts the vehicle association events to the app that connected for them) with
 // the driver app that the app's provider list names for Omnitracs (cloud.milesahead.drive).
-// They speak the contracts as 001 names them (OpenCabVehicleInformationContract, XRSCommandConstants).
+// They speak the contracts as the Droid head names them (OpenCabVehicleInformationContract, XRSCommandConstants).
 using System.Collections.Generic;
 using Android.Content;
 using Android.Host;
