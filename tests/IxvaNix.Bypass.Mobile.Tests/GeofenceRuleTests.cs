@@ -43,6 +43,18 @@ namespace IxvaNix.Bypass.Mobile.Tests
         }
 
         [Fact]
+        public void PolylineFollowsTheRoadIntoTheOtherHalfOfItsTreeNearTheFirstHalfsChord()
+        {
+            // North 1 km, east 300 m, back south 1 km, then east 1.2 km: the south leg runs nearer
+            // the chord of the first two legs than that of the last two.
+            var road = new Polyline(Lat0, Lon0, 50, new[] { At(0, 0), At(1000, 0), At(1000, 300), At(0, 300), At(0, 1500) });
+
+            Assert.True(road.IsMatch(Trip(500, 0, bearing: 0)));
+            Assert.True(road.IsMatch(Trip(1000, 150, bearing: 90)));
+            Assert.True(road.IsMatch(Trip(900, 300, bearing: 180)));
+        }
+
+        [Fact]
         public void FilteredPolylineMatchesOnlyAfterTheConsecutiveTimeAndTheDelay()
         {
             var road = new Polyline(Lat0, Lon0, 50, new[] { At(0, 0), At(1000, 0) })
