@@ -135,34 +135,22 @@ namespace IxvaNix.Bypass.Mobile.Core.Implementation.Services
         /// The table file is deleted before the store is opened again, so all local rows and
         /// pending changes for this type are lost.
         /// </summary>
-        public async Task ResetLocalTables()
-        {
-            await DatabaseLock.WaitAsync();
-            try
-            {
-                _store?.Dispose();
-                _sqliteConnectionService.DeleteSQLiteTable(_offlineStoreName);
-                _store = new MobileServiceSQLiteStore(_offlineStoreName);
-                _store.DefineTable<T>();
-
-                await _client.SyncContext.InitializeAsync(_store);
-
-                _table = _client.GetSyncTable<T>();
-            }
-            finally
-            {
-                DatabaseLock.Release();
-            }
-        }
+        public Task ResetLocalTables() => OpenStore(deleteTable: true);
   
-        public async Task InitializeMobileServiceClient()
+        public Task InitializeMobileServiceClient() => OpenStore(deleteTable: false);
+
+        private async Task OpenStore(bool deleteTable)
         {
             await DatabaseLock.WaitAsync();
             try
             {
-                // The old store is disposed first so its SQLite file is released before a new
-                // store opens the same name.
+                // The old store is disposed first so its SQLite file is released before it is
+                // deleted or a new store opens the same name.
                 _store?.Dispose();
+                if (deleteTable)
+                {
+                    _sqliteConnectionService.DeleteSQLiteTable(_offlineStoreName);
+                }
                 _store = new MobileServiceSQLiteStore(_offlineStoreName);
                 _store.DefineTable<T>();
              
