@@ -25,9 +25,10 @@ using static Android.Gms.Common.GoogleApiAvailability;
 namespace IxvaNix.Bypass.Mobile.Droid.Services
 {
     /// <summary>
-    /// Exported with an intent filter, so other apps can start it by that action string as well.
+    /// Not exported: only this app starts or stops it; the intent filter does not open it to other
+    /// apps.
     /// </summary>
-    [Service(Label = "GeolocationForegroundService", Exported = true)]
+    [Service(Label = "GeolocationForegroundService", Exported = false)]
     [IntentFilter(new String[] { "com.ixvanix.motion.GeolocationForegroundService" })]
     public class GeolocationForegroundService : Service
     {
