@@ -114,12 +114,12 @@ namespace IxvaNix.Bypass.Mobile.Droid.Dependencies
                 context
             );
 
-            // Restores the tag subscriptions that were made before the refresh.
-            if (_registeredTags != null && _registeredTags.Any())
-                RegisterTagsWithHub(_registeredTags.ToArray());
-
             var token = await FirebaseMessaging.Instance.GetToken();
             _pnsToken = token.ToString();
+
+            // Restores the tag subscriptions that were made before the refresh, with the new token.
+            if (_registeredTags != null && _registeredTags.Any())
+                RegisterTagsWithHub(_registeredTags.ToArray());
         }
 
         /// <summary>
